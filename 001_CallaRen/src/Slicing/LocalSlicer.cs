@@ -1,0 +1,18 @@
+namespace CallaRen.Slicing
+{
+    public class LocalSlicer: ISlicer
+    {
+        public LocalSlicer()
+        {
+
+        }
+
+        /// <summary>
+        /// Implements ISlicer; returns at once without reading url or jsonSetting.
+        /// </summary>
+        public void SliceNetFile(string url, string jsonSetting)
+        {
+            return;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PelteLix;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class PlatformClass1
+{
+}
