@@ -7,12 +7,4 @@ namespace PriraFen.Resources.Localization
     {
         public PlatformClass1() { }
     }
-
-    /// <summary>
-    /// Exposes the Android designer resource type under this namespace without adding members.
-    /// </summary>
-    public class Resource : _Microsoft.Android.Resource.Designer.Resource
-    {
-        public Resource() { }
-    }
 }

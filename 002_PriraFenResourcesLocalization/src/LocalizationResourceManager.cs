@@ -133,7 +133,7 @@ public class LocalizationResourceManager : INotifyPropertyChanged
             case 10007:
                 return translate("ERROR_10007");
             case 11000:
-                return translate("ERROR_11007");
+                return translate("ERROR_11000");
             case 11001:
                 return translate("ERROR_11001");
             case 11002:

@@ -1,20 +1,12 @@
-using Android.Content;
-using Android.Views;
-using Android.Util;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
 using SkiaSharp;
 using SkiaSharp.Views.Maui;
 using SkiaSharp.Views.Maui.Controls;
 using System.Xml.Linq;
-using Microsoft.Maui.Platform;
-using Android.Views.InputMethods;
-using Android.Runtime;
 using Clipper2Lib;
 using BitmapToVector;
 using BitmapToVector.SkiaSharp;
-using Path = Android.Graphics.Path;
-using PaintStyle = Android.Graphics.Paint.Style;
 
 namespace PelteLix;
 
@@ -1221,15 +1213,15 @@ public class CookieCanvasView : SKCanvasView
                 break;
 
             case ShapeType.Circle:
-                // The centre moves first and the radius is taken from the moved centre to the old
-                // rim point, so the radius comes out changed; the new rim keeps that angle.
-                shape.StartPoint = ScalePoint(shape.StartPoint, centerX, centerY, scale);
+                // Radius and angle are taken before the centre moves; the new rim keeps that angle
+                // at the scaled radius.
                 var radius = (float)Math.Sqrt(
                     Math.Pow(shape.EndPoint.X - shape.StartPoint.X, 2) +
                     Math.Pow(shape.EndPoint.Y - shape.StartPoint.Y, 2));
                 var angle = (float)Math.Atan2(
                     shape.EndPoint.Y - shape.StartPoint.Y,
                     shape.EndPoint.X - shape.StartPoint.X);
+                shape.StartPoint = ScalePoint(shape.StartPoint, centerX, centerY, scale);
                 shape.EndPoint = new SKPoint(
                     shape.StartPoint.X + radius * scale * (float)Math.Cos(angle),
                     shape.StartPoint.Y + radius * scale * (float)Math.Sin(angle));
@@ -1265,15 +1257,15 @@ public class CookieCanvasView : SKCanvasView
                 break;
 
             case ShapeType.Circle:
-                // The centre is rotated first, so the radius and angle below are taken from the
-                // moved centre to the old rim point.
-                shape.StartPoint = RotatePoint(shape.StartPoint, centerX, centerY, angleRadians);
+                // The radius and angle below are taken before the centre is rotated, so the rim
+                // turns with the centre at the same radius.
                 var radius = (float)Math.Sqrt(
                     Math.Pow(shape.EndPoint.X - shape.StartPoint.X, 2) +
                     Math.Pow(shape.EndPoint.Y - shape.StartPoint.Y, 2));
                 var angle = (float)Math.Atan2(
                     shape.EndPoint.Y - shape.StartPoint.Y,
                     shape.EndPoint.X - shape.StartPoint.X);
+                shape.StartPoint = RotatePoint(shape.StartPoint, centerX, centerY, angleRadians);
                 angle += angleRadians;
                 shape.EndPoint = new SKPoint(
                     shape.StartPoint.X + radius * (float)Math.Cos(angle),

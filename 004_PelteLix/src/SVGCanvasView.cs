@@ -1083,7 +1083,6 @@ public class SVGCanvasView : SKCanvasView
                 break;
 
             case ShapeType.Circle:
-                shape.StartPoint = ScalePoint(shape.StartPoint, centerX, centerY, scale);
                 float newRadius = (float)Math.Sqrt(
                     Math.Pow((shape.EndPoint.X - shape.StartPoint.X), 2) +
                     Math.Pow((shape.EndPoint.Y - shape.StartPoint.Y), 2)) * scale;
@@ -1091,6 +1090,7 @@ public class SVGCanvasView : SKCanvasView
                 float angle = (float)Math.Atan2(
                     shape.EndPoint.Y - shape.StartPoint.Y,
                     shape.EndPoint.X - shape.StartPoint.X);
+                shape.StartPoint = ScalePoint(shape.StartPoint, centerX, centerY, scale);
 
                 shape.EndPoint = new SKPoint(
                     shape.StartPoint.X + newRadius * (float)Math.Cos(angle),
@@ -1126,9 +1126,8 @@ public class SVGCanvasView : SKCanvasView
                 break;
 
             case ShapeType.Circle:
-                // The centre is turned around the group centre, and then the radius handle is
-                // turned by the same angle around the new centre.
-                shape.StartPoint = RotatePoint(shape.StartPoint, centerX, centerY, angleRadians);
+                // The radius handle is measured before the centre is turned around the group
+                // centre, and then turned by the same angle around the new centre.
                 float radius = (float)Math.Sqrt(
                     Math.Pow((shape.EndPoint.X - shape.StartPoint.X), 2) +
                     Math.Pow((shape.EndPoint.Y - shape.StartPoint.Y), 2));
@@ -1136,6 +1135,7 @@ public class SVGCanvasView : SKCanvasView
                 float angle = (float)Math.Atan2(
                     shape.EndPoint.Y - shape.StartPoint.Y,
                     shape.EndPoint.X - shape.StartPoint.X);
+                shape.StartPoint = RotatePoint(shape.StartPoint, centerX, centerY, angleRadians);
                 angle += angleRadians;
 
                 shape.EndPoint = new SKPoint(

@@ -523,11 +523,10 @@ namespace PelteLix
                         {
                             long x = path[i].X;
                             long y = path[i].Y;
-                            long coordOut = x;
                             if (i == 0)
-                                writer.Write($"M {y} {coordOut} ");
+                                writer.Write($"M {x} {y} ");
                             else
-                                writer.Write($"L {y} {coordOut} ");
+                                writer.Write($"L {x} {y} ");
                         }
 
                         writer.Write("Z"); // Замикаємо шлях
@@ -541,8 +540,7 @@ namespace PelteLix
                         int radius = Math.Min(width, height) / 4;
                         int x = width / 2;
                         int y = height / 2;
-                        int coordOut = x;
-                        writer.WriteLine($"<circle cx=\"{y}\" cy=\"{coordOut}\" r=\"{radius}\" fill=\"darkred\"/>");
+                        writer.WriteLine($"<circle cx=\"{x}\" cy=\"{y}\" r=\"{radius}\" fill=\"darkred\"/>");
                     }
 
                     writer.WriteLine("</svg>");

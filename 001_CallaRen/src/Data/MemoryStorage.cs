@@ -319,9 +319,9 @@ namespace CallaRen.Data
 
                         using (var stream = await response.Content.ReadAsStreamAsync())
                         {
-                            // OpenWrite does not truncate the file. A shorter new image leaves
-                            // trailing bytes from the previous, longer one.
-                            using (var localFileStream = File.OpenWrite(localFilePath))
+                            // Create truncates an existing file, so nothing of a previous,
+                            // longer image is left behind.
+                            using (var localFileStream = File.Create(localFilePath))
                             {
                                 await stream.CopyToAsync(localFileStream);
                             }

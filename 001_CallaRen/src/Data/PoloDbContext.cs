@@ -60,7 +60,8 @@ namespace CallaRen.Data
                     typeof(ChatConversationEntity),
                     typeof(CMSNewsEntity),
                     typeof(Models.LocalPrinterData),
-                    typeof(ShopifyCustomerEntity));
+                    typeof(ShopifyCustomerEntity),
+                    typeof(DeviceEntity));
 
                 IsReady = true;
             }

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using CallaRen.Models;
+using CallaRen.Settings;
 
 namespace CallaRen.Helper;
 
@@ -18,11 +19,12 @@ public class LocationHelper
     public static async void UpdateLocation()
     {
         await GetIPAddress();
+        await GetLocationByIP();
     }
 
     private static async Task GetIPAddress()
     {
-        var url = "https://download.sample-vendor.example/ip.php";
+        var url = AppSettings.IPLookupUrl;
         // Any failure on the first endpoint, including non-HTTP errors, falls through to the
         // second; a failure there is only logged and the address keeps its previous value.
         try
@@ -38,7 +40,7 @@ public class LocationHelper
         catch (Exception)
         {
             // 处理异常
-            url = "http://203.0.113.10/ip.php";
+            url = AppSettings.IPLookupFallbackUrl;
             try
             {
                 using var client = new HttpClient();
@@ -62,7 +64,7 @@ public class LocationHelper
     private static async Task GetLocationByIP()
     {
         // Depends on GetIPAddress having filled Location.IPAddress first.
-        var url = "https://ipapi.co/" + Location.IPAddress + "/json/";
+        var url = AppSettings.IPLocationBaseUrl + Location.IPAddress + "/json/";
         using var client = new HttpClient();
         try
         {

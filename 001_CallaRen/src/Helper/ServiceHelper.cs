@@ -10,6 +10,6 @@ public static class ServiceHelper
     /// <summary>
     /// Throws if the application or its services are not yet created.
     /// </summary>
-    public static IServiceProvider Current =>Microsoft.Maui.MauiApplication.Current.Services;
+    public static IServiceProvider Current =>IPlatformApplication.Current.Services;
     
 }

@@ -9,10 +9,6 @@ using CallaRen.Data.Entities;
 using CallaRen.Data.Transport;
 using CallaRen.Helper;
 using CallaRen.Models;
-using CallaRen.Services.Storage;
-using CallaRen.Services.Storage.Impl;
-using CallaRen.View;
-using CallaRen.ViewModel;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -20,7 +16,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using WCloud.Client;
 using WCloud.Client.Chat.Models;
-using WCloud.Client.JsonConverters;
 using WCloud.Client.Models;
 
 namespace CallaRen.Services

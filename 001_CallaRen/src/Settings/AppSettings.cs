@@ -3,9 +3,9 @@ using System;
 namespace CallaRen.Settings
 {
     /// <summary>
-    /// Shared settings read by the app's service clients. Members other than ImageCacheValidity are
-    /// const, so their values are compiled into every assembly that references them and a change
-    /// needs those assemblies rebuilt.
+    /// Shared settings read by the app's service clients. Members other than ImageCacheValidity and
+    /// the lookup addresses are const, so their values are compiled into every assembly that
+    /// references them and a change needs those assemblies rebuilt.
     /// </summary>
     public class AppSettings
     {
@@ -31,10 +31,17 @@ namespace CallaRen.Settings
         public const string ChatWsBaseUrl = "wss://msg.printcloud.example";
         public const string AppleNativeClientId = "com.example.printcloud";
         /// <summary>
-        /// Unlike the entries around it, this is a mutable static field rather than a const, so it
+        /// Unlike the const entries around it, this is a mutable static field, so it
         /// can be reassigned at run time and the new lifetime applies to every later reader.
         /// </summary>
         public static TimeSpan ImageCacheValidity = TimeSpan.FromDays(7);
+        /// <summary>
+        /// Public-address lookups: the first, the fallback tried when the first fails, and the
+        /// location service the address is appended to.
+        /// </summary>
+        public static string IPLookupUrl = "https://download.sample-vendor.example/ip.php";
+        public static string IPLookupFallbackUrl = "http://203.0.113.10/ip.php";
+        public static string IPLocationBaseUrl = "https://ipapi.co/";
         public const string AppName = "BRINELOR";
         public const string CMSBaseUrl = "https://cms.printcloud.example";
         public const string CMSToken = "YOUR_CMS_TOKEN";

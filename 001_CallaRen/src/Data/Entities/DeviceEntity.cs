@@ -12,9 +12,9 @@ namespace CallaRen.Data.Entities
 		public string SerialNumber { get; set; }
 		public string Type { get; set; }
 		/// <summary>
-		/// Declared as object, while the mapper assigns a string.
+		/// The device profile as text, as the mapper assigns it.
 		/// </summary>
-		public object Profile { get; set; }
+		public string Profile { get; set; }
 		public string Label { get; set; }
 		public string ThumbnailUrl { get; set; }
 		public bool TypeFixed { get; set; }

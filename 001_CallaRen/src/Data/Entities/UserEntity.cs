@@ -1,4 +1,3 @@
-using WCloud.Client.Helper;
 using CallaRen.Helper;
 using System;
 using System.Collections.Generic;

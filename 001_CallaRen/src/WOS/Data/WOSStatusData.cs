@@ -339,17 +339,17 @@ namespace CallaRen.WOS.Data
             int hour = 0;
             int minute = 0;
             int sec = timecount;
-            if (sec > 60)
+            if (sec >= 60)
             {
                 minute = sec / 60;
                 sec = sec % 60;
             }
-            if (minute > 60)
+            if (minute >= 60)
             {
                 hour = minute / 60;
                 minute = minute % 60;
             }
-            if (hour > 24)
+            if (hour >= 24)
             {
                 reday = hour / 24;
                 hour = hour % 24;
@@ -420,17 +420,17 @@ namespace CallaRen.WOS.Data
             int hour = 0;
             int minute = 0;
             int sec = timecount;
-            if (sec > 60)
+            if (sec >= 60)
             {
                 minute = sec / 60;
                 sec = sec % 60;
             }
-            if (minute > 60)
+            if (minute >= 60)
             {
                 hour = minute / 60;
                 minute = minute % 60;
             }
-            if (hour > 24)
+            if (hour >= 24)
             {
                 reday = hour / 24;
                 hour = hour % 24;

@@ -1,0 +1,10 @@
+namespace CallaRen.Models
+{
+    public enum AppMessageType
+    {
+        Text,
+        Image,
+        Video,
+        File
+    }
+}

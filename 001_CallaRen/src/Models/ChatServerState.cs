@@ -1,0 +1,10 @@
+namespace CallaRen.Models
+{
+    public enum ChatServerState
+    {
+        Disconnected,
+        Connecting,
+        Connected,
+        Failed
+    }
+}
