@@ -523,10 +523,11 @@ namespace PelteLix
                         {
                             long x = path[i].X;
                             long y = path[i].Y;
+                            long coordOut = x;
                             if (i == 0)
-                                writer.Write($"M {x} {y} ");
+                                writer.Write($"M {coordOut} {y} ");
                             else
-                                writer.Write($"L {x} {y} ");
+                                writer.Write($"L {coordOut} {y} ");
                         }
 
                         writer.Write("Z"); // Замикаємо шлях
@@ -540,7 +541,8 @@ namespace PelteLix
                         int radius = Math.Min(width, height) / 4;
                         int x = width / 2;
                         int y = height / 2;
-                        writer.WriteLine($"<circle cx=\"{x}\" cy=\"{y}\" r=\"{radius}\" fill=\"darkred\"/>");
+                        int coordOut = x;
+                        writer.WriteLine($"<circle cx=\"{coordOut}\" cy=\"{y}\" r=\"{radius}\" fill=\"darkred\"/>");
                     }
 
                     writer.WriteLine("</svg>");

@@ -19,7 +19,7 @@ public class StartTests
         Assert.Same(CMSService.Instance, ServiceHelper.GetService<CMSService>());
         Assert.IsType<RestService>(IRestService.Instance);
         Assert.IsType<ContentPage>(PlatformHost.Window.Page);
-        try { await MemoryStorage.Instance.WaitForDBInitializationAsync(); } catch (NullReferenceException) { }
+        await MemoryStorage.Instance.WaitForDBInitializationAsync();
         Assert.True(File.Exists(DbSettings.DatabasePath));
         Assert.StartsWith(PlatformHost.DataDirectory, DbSettings.DatabasePath);
     }
