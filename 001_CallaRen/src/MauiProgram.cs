@@ -17,6 +17,7 @@ namespace CallaRen
             Log.Logger = new LoggerConfiguration()
                 .WriteTo.File(Path.Combine(FileSystem.AppDataDirectory, "logs", "log-.txt"), rollingInterval: RollingInterval.Day)
                 .CreateLogger();
+            Log.Information("PriraFen {Version} starting", AppInfo.VersionString);
 
             var builder = MauiApp.CreateBuilder();
             builder.UseMauiApp<App>();
