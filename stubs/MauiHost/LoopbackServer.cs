@@ -57,6 +57,4 @@ public abstract class LoopbackServer
         context.Response.ContentLength64 = body.Length;
         context.Response.OutputStream.Write(body, 0, body.Length);
     }
-
-    public void Stop() => listener.Stop();
 }

@@ -17,12 +17,10 @@ public static class PlatformHost
     private static HostShare share;
 
     public static MauiApp App { get; private set; }
-    public static Application Application { get; private set; }
     public static Window Window { get; private set; }
     public static string DataDirectory { get; private set; }
     public static FileHost Files { get; private set; }
     public static WosPrinterServer Printer { get; private set; }
-    public static LookupServer Lookup { get; private set; }
     public static List<ShareRequestBase> Shares => share.Requests;
 
     /// <summary>
@@ -48,15 +46,14 @@ public static class PlatformHost
 
             Files = new FileHost();
             Printer = WosPrinterServer.Start();
-            Lookup = LookupServer.Start();
+            LookupServer.Start();
 
             var app = CallaRen.MauiProgram.CreateMauiApp();
             var platform = new HostPlatformApplication(app.Services);
             IPlatformApplication.Current = platform;
-            Application = (Application)platform.Application;
 
             var context = new MauiContext(app.Services.CreateScope().ServiceProvider);
-            Window = (Window)((IApplication)Application).CreateWindow(new ActivationState(context));
+            Window = (Window)platform.Application.CreateWindow(new ActivationState(context));
             Window.Handler = new HostWindowHandler(context);
             ((IWindow)Window).Created();
             ((IWindow)Window).Activated();

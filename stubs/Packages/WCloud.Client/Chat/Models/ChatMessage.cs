@@ -17,17 +17,9 @@ public class ChatMessage
     public List<ChatAttachment> Attachments { get; set; }
 }
 
-/// <summary>A message as the chat socket pushes it.</summary>
-public class MessageObject
+/// <summary>A message as the chat socket pushes it: the same record as the API answers.</summary>
+public class MessageObject : ChatMessage
 {
-    public int Id { get; set; }
-    public string Content { get; set; }
-    public int MessageType { get; set; }
-    public string ContentType { get; set; }
-    public long CreatedAt { get; set; }
-    public int ConversationId { get; set; }
-    public ChatSender Sender { get; set; }
-    public List<ChatAttachment> Attachments { get; set; }
 }
 
 public class ChatSender
