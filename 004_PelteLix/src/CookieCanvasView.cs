@@ -895,6 +895,7 @@ public class CookieCanvasView : SKCanvasView
                 Shapes.RemoveAt(_selectedShapeIndex);
             }
             _selectedShapeIndex = -1;
+            _selectedShapeIndices.Clear();
         }
 
         UpdateSelectedState();

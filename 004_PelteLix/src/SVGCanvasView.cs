@@ -1064,6 +1064,7 @@ public class SVGCanvasView : SKCanvasView
                 Shapes.RemoveAt(_selectedShapeIndex);
             }
             _selectedShapeIndex = -1;
+            _selectedShapeIndices.Clear();
         }
 
         UpdateSelectedState();

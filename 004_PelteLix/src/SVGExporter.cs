@@ -75,6 +75,8 @@ namespace PelteLix
             try
             {
                 Bitmap = SKBitmap.Decode(_stream);
+                if (Bitmap == null)
+                    return false;
                 // Define SVG output dimensions
                 int svgWidth = 2000;
                 int svgHeight = 2000;

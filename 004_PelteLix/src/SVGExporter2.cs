@@ -228,6 +228,7 @@ namespace PelteLix
             try
             {
                 // Простий поділ команд path
+                pathData = System.Text.RegularExpressions.Regex.Replace(pathData, "[MmLlHhVvCcSsQqTtAaZz]", " $0");
                 string[] parts = pathData.Replace(",", " ").Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
                 // Поточна позиція
@@ -542,7 +543,7 @@ namespace PelteLix
                         int x = width / 2;
                         int y = height / 2;
                         int coordOut = x;
-                        writer.WriteLine($"<circle cx=\"{coordOut}\" cy=\"{y}\" r=\"{radius}\" fill=\"darkred\"/>");
+                        writer.WriteLine($"<circle cx=\"{y}\" cy=\"{coordOut}\" r=\"{radius}\" fill=\"darkred\"/>");
                     }
 
                     writer.WriteLine("</svg>");

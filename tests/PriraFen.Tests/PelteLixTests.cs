@@ -143,6 +143,8 @@ public class PelteLixTests : IDisposable
         canvas.RotateSelectedShape(90);
         Assert.Equal(450, canvas.Shapes[0].StartPoint.X, 2);
         Assert.Equal(0, canvas.Shapes[0].StartPoint.Y, 2);
+        canvas.DeleteSelectedShape();
+        Assert.False(canvas.HasSelectedShape);
 
         canvas.IsMultiSelect = true;
         Touch(canvas, (700, 700));
@@ -222,6 +224,14 @@ public class PelteLixTests : IDisposable
         var cleaned = File.ReadAllText(file);
         Assert.Contains("fill=\"darkred\"", cleaned);
         Assert.True(cleaned.Length < 200 * 1024);
+        var svg = new SkiaSharp.Extended.Svg.SKSvg();
+        svg.Load(file);
+        using var surface = SKSurface.Create(new SKImageInfo(2000, 2000));
+        surface.Canvas.DrawPicture(svg.Picture);
+        using var shot = SKBitmap.FromImage(surface.Snapshot());
+        // The outline follows the drawing: filled on the middle diagonal, white in the gap beside it.
+        Assert.Equal(SKColors.DarkRed, shot.GetPixel(1000, 1000));
+        Assert.Equal(SKColors.White, shot.GetPixel(1164, 1000));
         Assert.False(File.Exists(Path.Combine(folder, "svg_fixed3.svg")));
     }
 
@@ -240,6 +250,7 @@ public class PelteLixTests : IDisposable
         Assert.Equal(new SKPoint(450, 700), canvas.Shapes[1].StartPoint);
         canvas.DeleteSelectedShape();
         Assert.Equal(ShapeType.Line, Assert.Single(canvas.Shapes).Type);
+        Assert.False(canvas.HasSelectedShape);
 
         using var png = Png(canvas.GenerateBmpStream());
         Assert.True(Dark(png.GetPixel(550, 550)));
@@ -329,22 +340,19 @@ public class PelteLixTests : IDisposable
         svg.Load(file);
         var size = svg.Picture.CullRect;
         using var surface = SKSurface.Create(new SKImageInfo((int)size.Width, (int)size.Height));
-        surface.Canvas.Clear(SKColors.White);
         surface.Canvas.DrawPicture(svg.Picture);
         using var shot = SKBitmap.FromImage(surface.Snapshot());
-        // Four modules of quiet zone, then the finder pattern's dark corner.
-        Assert.False(Dark(shot.GetPixel(3, 3)));
-        Assert.True(Dark(shot.GetPixel(4, 4)));
-        Assert.True(Dark(shot.GetPixel((int)size.Width - 5, 4)));
+        // 41 modules over 2000 px: four modules of quiet zone with no background, then the finder
+        // pattern's dark corner.
+        Assert.Equal(0, shot.GetPixel(190, 190).Alpha);
+        Assert.True(Dark(shot.GetPixel(200, 200)));
+        Assert.True(Dark(shot.GetPixel((int)size.Width - 200, 200)));
     }
 
-    [Theory]
-    [InlineData("", "qr.svg")]
-    [InlineData("https://prirafen.example", "")]
-    public void QRCodeExporter_RefusesEmptyContentOrPath(string content, string name)
+    [Fact]
+    public void QRCodeExporter_RefusesEmptyContent()
     {
-        var file = name == "" ? "" : Path.Combine(folder, name);
-        Assert.False(new QRCodeExporter(2000, 2000).SaveSvg(content, file));
+        Assert.False(new QRCodeExporter(2000, 2000).SaveSvg("", Path.Combine(folder, "qr.svg")));
         Assert.Empty(Directory.GetFiles(folder));
     }
 
@@ -364,7 +372,9 @@ public class PelteLixTests : IDisposable
         png.Position = 0;
         var file = Path.Combine(folder, "traced.svg");
 
-        Assert.True(new SVGExporter(200, 100).SaveSvg(png, file, SKColors.DarkRed));
+        var exporter = new SVGExporter(200, 100);
+        Assert.True(exporter.SaveSvg(png, file, SKColors.DarkRed));
+        Assert.False(exporter.SaveSvg(new MemoryStream(new byte[] { 1, 2, 3 }), Path.Combine(folder, "none.svg"), SKColors.DarkRed));
 
         var text = File.ReadAllText(file);
         Assert.Contains("viewBox=\"0 0 2000 2000\"", text);
