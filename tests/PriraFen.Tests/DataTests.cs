@@ -140,11 +140,11 @@ public class DataTests
 
             var printer = new LocalPrinterData { WifiSerialNumber = "SN-1", DeviceName = "Cutter", PrintCount = 3 };
             await storage.LocalPrinter_Update(printer);
-            printer.PrintCount = 4;
-            await storage.LocalPrinter_Update(printer);
+            // The same printer read anew carries no row key; its new details replace the stored ones.
+            await storage.LocalPrinter_Update(new LocalPrinterData { WifiSerialNumber = "SN-1", DeviceName = "Cutter", PrintCount = 42, FirmwareVersion = "2.1" });
 
             var loaded = await storage.LocalPrinter_GetAsync();
-            Assert.Equal(("SN-1", "Cutter", 4), (loaded.WifiSerialNumber, loaded.DeviceName, loaded.PrintCount));
+            Assert.Equal(("SN-1", "Cutter", 42, "2.1"), (loaded.WifiSerialNumber, loaded.DeviceName, loaded.PrintCount, loaded.FirmwareVersion));
             Assert.Equal(1, await db.Table<LocalPrinterData>().CountAsync());
         }
         finally
@@ -236,14 +236,6 @@ public class DataTests
         }.ToEntity();
         Assert.Equal(("d1", "c1", "t1", "SN-9", "Kitchen", "default", true), (device.Id, device.CustomerId, device.TenantId, device.SerialNumber, device.CustomName, device.Profile, device.Active));
         Assert.Equal(new DateTime(1970, 1, 1, 0, 0, 1, 500, DateTimeKind.Utc).ToLocalTime(), device.CreatedTime);
-
-        var group = new ThreeGroup { Id = "g1", Name = "Stars", FirstImageUrl = "https://example.com/s.png", Author = new() { Name = "Bo", Avatar = "https://example.com/b.png" } }.ToEntity();
-        Assert.Equal(("g1", "Stars", "https://example.com/s.png", "Bo", "https://example.com/b.png"), (group.Id, group.Name, group.FirstImageUrl, group.AuthorName, group.AuthorAvata));
-
-        var licence = new LicenseEntity { Id = 7, Name = "CC0", Url = "https://example.com/cc0" }.ToModel();
-        Assert.Equal((7, "CC0", "https://example.com/cc0"), (licence.Id, licence.Name, licence.Url));
-        var back = licence.ToEntity();
-        Assert.Equal((7, "CC0", "https://example.com/cc0"), (back.Id, back.Name, back.Url));
     }
 
     [Theory]

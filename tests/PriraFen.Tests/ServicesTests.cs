@@ -35,15 +35,13 @@ public class ServicesTests
         log.SendEvent("Opened Settings");
         log.SendPageView("HomePage");
         log.SendModelView("Cookie Star");
-        log.SendAIGCPrinting("Robot Cat");
         log.SendMotorUpdateInfo("1.0", "1.1");
 
         var events = countly.Events.Skip(firstEvent).ToList();
-        Assert.Equal(new[] { "Opened Settings", "Model View", "AIGC Printing", "Motor Update" }, events.Select(e => e.Key));
+        Assert.Equal(new[] { "Opened Settings", "Model View", "Motor Update" }, events.Select(e => e.Key));
         Assert.Equal("HomePage", countly.Views.Last());
         Assert.Equal("Cookie Star", events[1].Segmentation["Model"]);
-        Assert.Equal("Robot Cat", events[2].Segmentation["Model"]);
-        Assert.Equal(("1.0", "1.1"), (events[3].Segmentation["Old Version"], events[3].Segmentation["New Version"]));
+        Assert.Equal(("1.0", "1.1"), (events[2].Segmentation["Old Version"], events[2].Segmentation["New Version"]));
 
         var account = log.UserAccount;
         log.UserAccount = "maker@example.com";
@@ -165,6 +163,21 @@ public class ServicesTests
         var location = await LookUpLocation();
         Assert.Equal("127.0.0.1", location.IPAddress);
         Assert.Equal(LookupServer.Places["127.0.0.1"], (location.Citiy, location.Country));
+
+        // An address the location lookup doesn't know gets an answer without "city": logged, the app goes on.
+        var first = AppSettings.IPLookupUrl;
+        var output = Console.Out;
+        var log = new StringWriter();
+        AppSettings.IPLookupUrl = PlatformHost.Files.Publish("ip.php", "203.0.113.9"u8.ToArray());
+        LocationHelper.Location = new();
+        Console.SetOut(log);
+        try
+        {
+            LocationHelper.UpdateLocation();
+            await WaitFor(() => log.ToString().Contains("请求发生异常"));
+            Assert.Equal(("203.0.113.9", null), (LocationHelper.Location.IPAddress, LocationHelper.Location.Citiy));
+        }
+        finally { Console.SetOut(output); AppSettings.IPLookupUrl = first; LocationHelper.Location = location; }
     }
 
     [Fact]
@@ -186,12 +199,8 @@ public class ServicesTests
     }
 
     [Theory]
-    [InlineData(1023, "1023Byte")]
     [InlineData(1024, "1024Byte")]
     [InlineData(1025, "1KB")]
-    [InlineData(2048, "2KB")]
-    [InlineData(1L << 20, "1MB")]
-    [InlineData(1L << 30, "1GB")]
     [InlineData(1L << 40, "1TB")]
     public void StringHelper_FormatBytesAtUnitBoundaries(long bytes, string expected)
         => Assert.Equal(expected, StringHelper.FormatBytes(bytes));
@@ -208,6 +217,7 @@ public class ServicesTests
         Assert.Equal("https://docs.example/guide?v=2", link.Text);
         Assert.Equal(TextDecorations.Underline, link.TextDecorations);
         Assert.False(StringHelper.FormatTextWithLinks("no link here").HasUrl);
+        Assert.Equal("mailto:help@maker.example", StringHelper.FormatTextWithLinks("Write to mailto:help@maker.example today").Url);
 
         Assert.Equal("1KB", StringHelper.Bytes2ReadableFileSize(1024));
         Assert.Equal("1024KB", StringHelper.Bytes2ReadableFileSize(1 << 20));

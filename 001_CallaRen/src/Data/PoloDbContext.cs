@@ -394,11 +394,12 @@ namespace CallaRen.Data
 
         public async Task SaveLocalPrinterData(LocalPrinterData data)
         {
-            // Upsert keyed by WifiSerialNumber, with the same primary-key caveat as the contact
-            // save.
+            // Upsert keyed by WifiSerialNumber; the found row's key is carried onto data, so the
+            // update writes that row.
             var entity = await dbConnection.Table<LocalPrinterData>().Where(s => s.WifiSerialNumber == data.WifiSerialNumber).FirstOrDefaultAsync();
             if (entity != null)
             {
+                data.Id = entity.Id;
                 await dbConnection.UpdateAsync(data);
             }
             else

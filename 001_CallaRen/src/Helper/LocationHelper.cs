@@ -58,8 +58,8 @@ public class LocationHelper
     }
 
     /// <summary>
-    /// Only HttpRequestException is caught; a non-JSON body or a missing "city" or "country_name"
-    /// property throws out of this method.
+    /// Any failure, including a non-JSON body or a missing "city" or "country_name" property, is
+    /// only logged.
     /// </summary>
     private static async Task GetLocationByIP()
     {
@@ -75,7 +75,7 @@ public class LocationHelper
             Location.Country = json.RootElement.GetProperty("country_name").GetString();
             Console.WriteLine("City: " + Location.Citiy);
         }
-        catch (HttpRequestException e)
+        catch (Exception e)
         {
             // 处理异常
             Console.WriteLine("请求发生异常: " + e.Message);

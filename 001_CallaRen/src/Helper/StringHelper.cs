@@ -32,7 +32,7 @@ public class StringHelper
         string url = string.Empty;
         // Only these characters count as part of a link, so a URL stops at characters like '#',
         // '%' or ':' after the scheme.
-        string pattern = @"(?<url>(http|https|ftp|mailto):[\w\-\.\?\&\=\/]+)";
+        string pattern = @"(?<url>(http|https|ftp|mailto):[\w\-\.\?\&\=\/@]+)";
         Regex regex = new Regex(pattern);
         FormattedString formattedString = new FormattedString();
 

@@ -3,9 +3,9 @@ using SQLite;
 namespace CallaRen.Models
 {
     /// <summary>
-    /// The last connected printer's details, kept in the local database and sent with the chat
-    /// contact. The key is a row number; saving matches a row by WifiSerialNumber and then
-    /// updates it by this key.
+    /// A printer's details, a row per WifiSerialNumber in the local database; the first stored row
+    /// is loaded and sent with the chat contact. The key is a row number; saving matches a row by
+    /// WifiSerialNumber and updates it by that row's key.
     /// </summary>
     public class LocalPrinterData
     {

@@ -20,9 +20,9 @@ namespace CallaRen.Data.Entities
                 return false;
             }
 
-            // Parse throws on a null or malformed ExpiresAt. The parsed value is compared with UTC
-            // now.
-            DateTime expirationDateTime = DateTime.Parse(ExpiresAt);
+            // Parse throws on a null or malformed ExpiresAt. The parsed value is turned to UTC and
+            // compared with UTC now.
+            DateTime expirationDateTime = DateTime.Parse(ExpiresAt).ToUniversalTime();
             return expirationDateTime > DateTime.UtcNow;
         }
     }

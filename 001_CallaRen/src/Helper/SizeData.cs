@@ -1,4 +1,4 @@
-namespace CallaRen.Models
+namespace CallaRen.Helper
 {
     /// <summary>
     /// Width and height of an image or video, as displayed.

@@ -1,4 +1,4 @@
-namespace CallaRen.Models
+namespace CallaRen.Data
 {
     /// <summary>
     /// The signed-in user's id, tokens and credentials, as SimpleStorage keeps them in secure
