@@ -8,6 +8,7 @@ using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
+using WCloud.Client.Chat;
 
 namespace MauiHost;
 
@@ -25,7 +26,7 @@ public static class PlatformHost
 
     /// <summary>
     /// Starts the platform and the app once; later calls return the same app. Without a folder
-    /// the data goes to a new temporary one.
+    /// the data goes to a new temporary one. The chat-server stand-in keeps its records beside it.
     /// </summary>
     public static MauiApp Boot(string dataDirectory = null)
     {
@@ -36,6 +37,7 @@ public static class PlatformHost
             DataDirectory = Directory.CreateDirectory(dataDirectory
                 ?? Path.Combine(Path.GetTempPath(), "prirafen-" + Guid.NewGuid().ToString("N"))).FullName;
             share = new HostShare(DataDirectory);
+            ChatServer.Folder = Path.TrimEndingDirectorySeparator(DataDirectory) + ".chat-server";
             Install(typeof(FileSystem), new HostFileSystem(DataDirectory));
             Install(typeof(SecureStorage), new HostSecureStorage(DataDirectory));
             Install(typeof(DeviceInfo), new HostDeviceInfo());

@@ -47,6 +47,7 @@ public class ChatTests : IAsyncLifetime
     public async Task DisposeAsync()
     {
         WeakReferenceMessenger.Default.UnregisterAll(this);
+        await ChatMessageService.Instance.DisconnectChatServer();
         ChatMessageService.Instance = chat;
         await chat.DisconnectChatServer();
         await chat.ClearLocalMsgsAsync();
@@ -133,16 +134,25 @@ public class ChatTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task History_FoundByAServiceAfterRestart_ClearRemovesIt()
+    public async Task Restart_FindsHistoryAndConversation_SendsOn_ClearRemovesIt()
     {
         Assert.True(await chat.EnsureInitializedAsync(email));
-        var sent = (await chat.SendMessageAsync("before restart")).SerialObj;
-        await WaitUntil(() => ReceivedCount() == 1);
+        await chat.SendMessageAsync("one");
+        await chat.SendMessageAsync("two");
+        await WaitUntil(() => ReceivedCount() == 2);
+        await chat.DisconnectChatServer();
 
+        // A restart: a new service over the same storage, and the chat-server stand-in loading
+        // its folder anew.
+        ChatServer.Folder = ChatServer.Folder;
         var restarted = new ChatMessageService();
         await restarted.WaitForHistoryCheckAsync();
         Assert.True(restarted.ShouldAutoInitialize);
-        Assert.Contains(restarted.GetMessages(), m => m.Id == sent.Id);
+        Assert.True(await restarted.EnsureInitializedAsync(email));
+        Assert.Equal(chat.ConversationId, restarted.ConversationId);
+        Assert.True((await restarted.SendMessageAsync("three")).IsSuccess);
+        await WaitUntil(() => ReceivedCount() == 3);
+        Assert.Equal(new[] { "one", "two", "three" }, restarted.GetMessages().Select(m => m.Text));
 
         await restarted.ClearLocalMsgsAsync();
         Assert.Empty(restarted.GetMessages());
@@ -150,14 +160,15 @@ public class ChatTests : IAsyncLifetime
     }
 
     [Theory]
-    [InlineData(true, "closed", false)]
-    [InlineData(true, "open", true)]
-    [InlineData(true, "inside", true)]
-    [InlineData(true, "outside", false)]
-    [InlineData(false, "closed", true)]
-    public async Task WorkingHours_InBusinessHoursReadsTheInboxAtUtcPlus8(bool enabled, string day, bool open)
+    [InlineData(true, "closed", false, "Asia/Shanghai", 8)]
+    [InlineData(true, "open", true, "Asia/Shanghai", 8)]
+    [InlineData(true, "inside", true, "Asia/Shanghai", 8)]
+    [InlineData(true, "outside", false, "Asia/Shanghai", 8)]
+    [InlineData(false, "closed", true, "Asia/Shanghai", 8)]
+    [InlineData(true, "inside", true, "America/New_York", -5)]
+    public async Task WorkingHours_InBusinessHoursReadsTheInboxAtItsOffset(bool enabled, string day, bool open, string timezone, int offset)
     {
-        var hour = DateTime.UtcNow.AddHours(8).Hour;
+        var hour = DateTime.UtcNow.AddHours(offset).Hour;
         var hours = day switch
         {
             "closed" => new WorkingHour { ClosedAllDay = true },
@@ -165,7 +176,7 @@ public class ChatTests : IAsyncLifetime
             "inside" => new WorkingHour { OpenHour = hour, OpenMinutes = 0, CloseHour = hour + 1, CloseMinutes = 59 },
             _ => new WorkingHour { OpenHour = (hour + 2) % 24, OpenMinutes = 0, CloseHour = (hour + 2) % 24, CloseMinutes = 30 },
         };
-        ChatServer.SetWorkingHours(Inbox, enabled, "Asia/Shanghai", Enumerable.Repeat(hours, 7).ToList());
+        ChatServer.SetWorkingHours(Inbox, enabled, timezone, Enumerable.Repeat(hours, 7).ToList());
         Assert.Equal(open, await chat.InBusinessHours());
     }
 

@@ -5,6 +5,5 @@ namespace CallaRen.Models
         Disconnected,
         Connecting,
         Connected,
-        Failed
     }
 }

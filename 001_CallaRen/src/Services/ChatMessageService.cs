@@ -700,7 +700,7 @@ namespace CallaRen.Services
                         var hourlist = info.SerialObj.WorkingHours;
                         if (hourlist != null)
                         {
-                            return IsInWorkingHours(hourlist);
+                            return IsInWorkingHours(hourlist, TimezoneInfo);
                         }
                     }
                 }
@@ -756,13 +756,13 @@ namespace CallaRen.Services
             {
             }
         }
-        public static bool IsInWorkingHours(List<WCloud.Client.Chat.Models.WorkingHour> hourlist)
+        public static bool IsInWorkingHours(List<WCloud.Client.Chat.Models.WorkingHour> hourlist, float offset)
         {
-            // The current time is shifted to UTC+8 no matter what the inbox timezone is, so the
-            // working-hours table is read against that fixed offset. For example, 20:00 UTC counts
-            // as 04:00 on the next day.
+            // The current time is shifted by the inbox timezone's offset in hours, so the
+            // working-hours table is read against the inbox's clock. For example, at +8, 20:00 UTC
+            // counts as 04:00 on the next day.
             var localTime = DateTime.Now.ToUniversalTime();
-            var now = localTime.AddHours(8);
+            var now = localTime.AddHours(offset);
             // DayOfWeek runs from 0 for Sunday to 6 for Saturday and indexes hourlist directly.
             // The list must therefore hold seven entries in Sunday-first order, or the lookup
             // throws.

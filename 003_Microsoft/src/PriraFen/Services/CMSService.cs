@@ -213,7 +213,7 @@ namespace PriraFen.Services
             }
             catch (Exception ex)
             {
-                ConnectState = ChatServerState.Failed;
+                ConnectState = ChatServerState.Disconnected;
                 LogService.Instance.SendExceptionLog(ex.ToString());
             }
         }

@@ -1,9 +1,10 @@
 // Stand-in for the maker's chat server behind the SDK WCloud.Client (not to be had), in process:
 // one store shared by every client, as the server's would be. It keeps inboxes (made on first
 // use of an identifier, working hours off), contacts, their conversations and messages with
-// increasing ids, keeps uploaded files in a folder of its own, and pushes every new message of a
-// conversation to the sockets connected with the contact's pubsub token. The server's own side,
-// which a test drives: an agent's Reply and an inbox's SetWorkingHours.
+// increasing ids, and uploaded files in the Folder the host sets, so that they outlive the app:
+// loaded on first use, saved after each change. It pushes every new message of a conversation to
+// the sockets connected with the contact's pubsub token. The server's own side, which a test
+// drives: an agent's Reply and an inbox's SetWorkingHours.
 using Newtonsoft.Json;
 using WCloud.Client.Chat.Models;
 
@@ -23,13 +24,38 @@ public static class ChatServer
         public List<ChatMessage> Messages = new();
     }
 
+    /// <summary>What the server keeps in its folder; a conversation refers to its contact's record.</summary>
+    private sealed class Records
+    {
+        public Dictionary<string, ChatInbox> Inboxes = new();
+        public List<ContactRecord> Contacts = new();
+        public List<ConversationRecord> Conversations = new();
+        public int LastContactId, LastConversationId, LastMessageId, LastAttachmentId;
+    }
+
     private static readonly object gate = new();
-    private static readonly Dictionary<string, ChatInbox> inboxes = new();
-    private static readonly List<ContactRecord> contacts = new();
-    private static readonly List<ConversationRecord> conversations = new();
     private static readonly List<ChatSocketClient> sockets = new();
-    private static readonly string uploads = Path.Combine(Path.GetTempPath(), "WCloudChatServer", Guid.NewGuid().ToString("N"));
-    private static int lastContactId, lastConversationId, lastMessageId, lastAttachmentId;
+    private static readonly JsonSerializerSettings references = new() { PreserveReferencesHandling = PreserveReferencesHandling.Objects };
+    private static string folder;
+    private static Records records;
+
+    /// <summary>The server's own folder, for its records and uploads; setting it loads them anew on next use.</summary>
+    public static string Folder
+    {
+        get => folder;
+        set { lock (gate) (folder, records) = (value, null); }
+    }
+
+    private static string RecordsFile => Path.Combine(folder, "records.json");
+
+    private static Records State => records ??= File.Exists(RecordsFile)
+        ? JsonConvert.DeserializeObject<Records>(File.ReadAllText(RecordsFile), references) : new Records();
+
+    private static void Save()
+    {
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(RecordsFile, JsonConvert.SerializeObject(State, references));
+    }
 
     /// <summary>Answers leave the server as copies, as they would over the wire.</summary>
     private static T Wire<T>(object value) =>
@@ -37,29 +63,29 @@ public static class ChatServer
 
     private static ChatInbox Inbox(string identifier)
     {
-        if (!inboxes.TryGetValue(identifier, out var inbox))
+        if (!State.Inboxes.TryGetValue(identifier, out var inbox))
         {
             inbox = new ChatInbox
             {
-                Id = inboxes.Count + 1,
-                Identifier = identifier,
+                Id = State.Inboxes.Count + 1,
                 Timezone = "UTC",
                 WorkingHoursEnabled = false,
                 WorkingHours = Enumerable.Range(0, 7).Select(_ => new WorkingHour { OpenAllDay = true }).ToList(),
             };
-            inboxes[identifier] = inbox;
+            State.Inboxes[identifier] = inbox;
+            Save();
         }
         return inbox;
     }
 
     private static ChatContact FindContact(string inbox, string sourceId) =>
-        contacts.FirstOrDefault(r => r.Inbox == inbox && r.Contact.SourceId == sourceId)?.Contact;
+        State.Contacts.FirstOrDefault(r => r.Inbox == inbox && r.Contact.SourceId == sourceId)?.Contact;
 
     private static ConversationRecord FindConversation(string inbox, string sourceId, string conversationId)
     {
         var contact = FindContact(inbox, sourceId);
         if (contact == null || !int.TryParse(conversationId, out var id)) return null;
-        return conversations.FirstOrDefault(r => r.Conversation.Id == id && r.Conversation.Contact == contact);
+        return State.Conversations.FirstOrDefault(r => r.Conversation.Id == id && r.Conversation.Contact == contact);
     }
 
     private static void Apply(ChatContact contact, ChatReqContact req)
@@ -69,7 +95,6 @@ public static class ChatServer
         contact.Email = req.Email;
         contact.PhoneNumber = req.PhoneNumber;
         contact.AvatarUrl = req.AvatarUrl;
-        contact.CustomAttributes = req.CustomAttributes;
     }
 
     public static ChatInbox GetInbox(string inboxIdentifier)
@@ -86,6 +111,7 @@ public static class ChatServer
             inbox.WorkingHoursEnabled = enabled;
             inbox.Timezone = timezone;
             inbox.WorkingHours = Wire<List<WorkingHour>>(hours);
+            Save();
         }
     }
 
@@ -99,12 +125,13 @@ public static class ChatServer
             Inbox(inboxIdentifier);
             var contact = new ChatContact
             {
-                Id = ++lastContactId,
+                Id = ++State.LastContactId,
                 SourceId = Guid.NewGuid().ToString(),
                 PubsubToken = Guid.NewGuid().ToString("N"),
             };
             Apply(contact, req);
-            contacts.Add(new ContactRecord { Inbox = inboxIdentifier, Contact = contact });
+            State.Contacts.Add(new ContactRecord { Inbox = inboxIdentifier, Contact = contact });
+            Save();
             return Wire<ChatContact>(contact);
         }
     }
@@ -116,6 +143,7 @@ public static class ChatServer
             var contact = FindContact(inboxIdentifier, sourceId);
             if (contact == null) return null;
             Apply(contact, req);
+            Save();
             return Wire<ChatContact>(contact);
         }
     }
@@ -127,7 +155,7 @@ public static class ChatServer
         {
             var contact = FindContact(inboxIdentifier, sourceId);
             if (contact == null) return null;
-            return Wire<Conversation[]>(conversations.Where(r => r.Conversation.Contact == contact).Select(r => r.Conversation));
+            return Wire<Conversation[]>(State.Conversations.Where(r => r.Conversation.Contact == contact).Select(r => r.Conversation));
         }
     }
 
@@ -139,12 +167,13 @@ public static class ChatServer
             if (contact == null) return null;
             var conversation = new Conversation
             {
-                Id = ++lastConversationId,
+                Id = ++State.LastConversationId,
                 InboxId = Inbox(inboxIdentifier).Id,
                 Status = "open",
                 Contact = contact,
             };
-            conversations.Add(new ConversationRecord { Conversation = conversation });
+            State.Conversations.Add(new ConversationRecord { Conversation = conversation });
+            Save();
             return Wire<Conversation>(conversation);
         }
     }
@@ -166,7 +195,7 @@ public static class ChatServer
             var record = FindConversation(inboxIdentifier, sourceId, conversationId);
             if (record == null) return null;
             var contact = record.Conversation.Contact;
-            var sender = new ChatSender { Id = contact.Id, Name = contact.Name, AvatarUrl = contact.AvatarUrl, Type = "contact" };
+            var sender = new ChatSender { Name = contact.Name, AvatarUrl = contact.AvatarUrl, Type = "contact" };
             var attachments = files?.Select(f => Store(f.Name, f.Data, fileType)).ToList();
             return Add(record, 0, content, sender, attachments);
         }
@@ -177,22 +206,21 @@ public static class ChatServer
     {
         lock (gate)
         {
-            var record = conversations.FirstOrDefault(r => r.Conversation.Id == conversationId);
+            var record = State.Conversations.FirstOrDefault(r => r.Conversation.Id == conversationId);
             if (record == null) return null;
-            return Add(record, 1, content, new ChatSender { Id = 1, Name = agentName, Type = "user" }, null);
+            return Add(record, 1, content, new ChatSender { Name = agentName, Type = "user" }, null);
         }
     }
 
     private static ChatAttachment Store(string name, byte[] data, string fileType)
     {
-        var id = ++lastAttachmentId;
-        var path = Path.Combine(uploads, id.ToString(), Path.GetFileName(name));
+        var id = ++State.LastAttachmentId;
+        var path = Path.Combine(folder, "uploads", id.ToString(), Path.GetFileName(name));
         Directory.CreateDirectory(Path.GetDirectoryName(path));
         File.WriteAllBytes(path, data);
         var url = new Uri(path).AbsoluteUri;
         return new ChatAttachment
         {
-            Id = id,
             FileType = fileType,
             DataUrl = url,
             ThumbUrl = fileType == "image" ? url : null,
@@ -204,7 +232,7 @@ public static class ChatServer
     {
         var message = new ChatMessage
         {
-            Id = ++lastMessageId,
+            Id = ++State.LastMessageId,
             Content = content,
             MessageType = messageType,
             ContentType = "text",
@@ -214,6 +242,7 @@ public static class ChatServer
             Attachments = attachments ?? new List<ChatAttachment>(),
         };
         record.Messages.Add(message);
+        Save();
         foreach (var socket in sockets.Where(s => s.PubsubToken == record.Conversation.Contact.PubsubToken))
         {
             socket.Deliver(Wire<MessageObject>(message));

@@ -24,7 +24,6 @@ public class ChatContact
     public string Email { get; set; }
     public string PhoneNumber { get; set; }
     public string AvatarUrl { get; set; }
-    public object CustomAttributes { get; set; }
 }
 
 public class Conversation
@@ -42,7 +41,6 @@ public class Conversation
 public class ChatInbox
 {
     public int Id { get; set; }
-    public string Identifier { get; set; }
     public string Timezone { get; set; }
     public bool WorkingHoursEnabled { get; set; }
     public List<WorkingHour> WorkingHours { get; set; }
@@ -60,6 +58,4 @@ public class WorkingHour
 
 public class ChatCampaign
 {
-    public int Id { get; set; }
-    public string Message { get; set; }
 }

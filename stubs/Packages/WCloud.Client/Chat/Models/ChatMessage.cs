@@ -24,7 +24,6 @@ public class MessageObject : ChatMessage
 
 public class ChatSender
 {
-    public int Id { get; set; }
     public string Name { get; set; }
     public string AvatarUrl { get; set; }
     public string Thumbnail { get; set; }
@@ -36,7 +35,6 @@ public class ChatSender
 
 public class ChatAttachment
 {
-    public int Id { get; set; }
     public string FileType { get; set; }
     public string DataUrl { get; set; }
     public string ThumbUrl { get; set; }
