@@ -5,5 +5,6 @@ namespace CallaRen.Models
         Disconnected,
         Connecting,
         Connected,
+        Failed
     }
 }

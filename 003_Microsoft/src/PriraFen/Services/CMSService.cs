@@ -213,7 +213,7 @@ namespace PriraFen.Services
             }
             catch (Exception ex)
             {
-                ConnectState = ChatServerState.Disconnected;
+                ConnectState = ChatServerState.Failed;
                 LogService.Instance.SendExceptionLog(ex.ToString());
             }
         }
