@@ -1,7 +1,10 @@
 // Part of the phone-platform stand-in: the printer's own WOS HTTP server, a device on loopback.
 // It answers from Data/wos-printer.json (version, printer profiles, mirrored screen state); page
-// commands change that screen state, and the screen image is a PNG drawn at start.
+// commands change that screen state, and the screen image is a PNG drawn at start. Its push channel
+// (a WebSocket at /ws) sends the file's status messages on connect, then what Push is given.
 using System.Net;
+using System.Net.WebSockets;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
@@ -13,6 +16,7 @@ public class WosPrinterServer : LoopbackServer
     private readonly JObject data;
     private readonly JObject screen;
     private readonly byte[] image = DrawScreen();
+    private readonly List<WebSocket> apps = new();
 
     private WosPrinterServer(JObject data)
     {
@@ -32,6 +36,7 @@ public class WosPrinterServer : LoopbackServer
             case "GET /mirror/current": lock (screen) Reply(context, 200, screen.ToString(), "application/json"); break;
             case "GET /mirror/image": Reply(context, 200, image, "image/png"); break;
             case "POST /mirror/page": Page(context); break;
+            case "GET /ws": PushChannel(context).Wait(); break;
             default: Reply(context, 404, "not found"); break;
         }
     }
@@ -57,6 +62,30 @@ public class WosPrinterServer : LoopbackServer
             screen.Merge(command);
             Reply(context, 200, screen.ToString(Formatting.None), "application/json");
         }
+    }
+
+    /// <summary>The device's side: sends a status or log message to every connected app.</summary>
+    public void Push(JObject message)
+    {
+        lock (apps) foreach (var app in apps) Send(app, message);
+    }
+
+    private async Task PushChannel(HttpListenerContext context)
+    {
+        var app = (await context.AcceptWebSocketAsync(null)).WebSocket;
+        lock (apps) apps.Add(app);
+        foreach (JObject message in data["messages"]) Send(app, message);
+        try { while (app.State == WebSocketState.Open) await app.ReceiveAsync(new byte[256], CancellationToken.None); }
+        catch (Exception) { }
+        lock (apps) apps.Remove(app);
+    }
+
+    /// <summary>One send at a time on a socket; an app that has gone misses the message.</summary>
+    private static void Send(WebSocket app, JObject message)
+    {
+        lock (app)
+            try { app.SendAsync(Encoding.UTF8.GetBytes(message.ToString(Formatting.None)), WebSocketMessageType.Text, true, CancellationToken.None).Wait(); }
+            catch (Exception) { }
     }
 
     private static byte[] DrawScreen()

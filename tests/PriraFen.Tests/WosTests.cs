@@ -1,9 +1,9 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using CallaRen.Services;
 using CallaRen.WOS;
 using CallaRen.WOS.Data;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
 
@@ -44,6 +44,8 @@ public class WosTests : IDisposable
         Assert.Equal(2, rest.profileTracker.Profiles.Count);
         Assert.Equal("D2", rest.profileTracker.ActivateProfile.Model);
         Assert.Equal(0.6f, rest.profileTracker.ActivateProfile.Extruder.NozzleDiameter);
+        var volume = rest.profileTracker.ActivateProfile.Volume;
+        Assert.Equal((300, 250, 400), (volume.Width, volume.Depth, volume.Height));
         Assert.Equal("Desk Two", rest.MachineName);
 
         rest.Close();
@@ -99,48 +101,77 @@ public class WosTests : IDisposable
         probe.Stop();
         string error = null;
         OnWOSErrorAction handler = e => error = e;
+        var states = new BlockingCollection<WOSServerState>();
+        OnStateChangeAction state = states.Add;
         rest.EventWOSError += handler;
+        rest.EventWOSStateChanged += state;
         try
         {
             Assert.Equal("", await rest.Get("api/version", CancellationToken.None));
             Assert.NotNull(error);
             Assert.Equal("unknown webexception occured",
                 await rest.mirrorTracker.SendMirrorCMD(1, 1, CancellationToken.None));
+
+            error = null;
+            rest.Connect();
+            Assert.True(states.TryTake(out var closed, 5000));
+            Assert.Equal(WOSServerState.Disconnected, closed);
+            Assert.NotNull(error);
+
+            rest.IP = "";
+            Assert.Equal("unknown webexception occured",
+                await rest.mirrorTracker.SendMirrorCMD(1, 1, CancellationToken.None));
         }
         finally
         {
             rest.EventWOSError -= handler;
+            rest.EventWOSStateChanged -= state;
         }
     }
 
     [Fact]
-    public void StatusAndLogDataAreParsed()
+    public void StatusAndLogMessagesRaiseTheirEvents()
     {
-        var option = new WOSOptionData(JObject.Parse("""{"option":{"led":true}}"""));
-        Assert.True(option.Option_LED);
-        Assert.False(option.Option_Silence_Mode);
-        Assert.Equal(0f, option.Option_ZOffset);
+        var seen = new BlockingCollection<string>();
+        var handlers = new Dictionary<string, Delegate>
+        {
+            [nameof(rest.EventWOSStateChanged)] = (OnStateChangeAction)(s => seen.Add(s.ToString())),
+            [nameof(rest.EventWOSError)] = (OnWOSErrorAction)(e => seen.Add("error")),
+            [nameof(rest.EventWOSOptionDataReceived)] = (OnOptionDataAction)(d => seen.Add($"option {d.Option_LED} {d.Option_Silence_Mode} {d.Option_ZOffset}")),
+            [nameof(rest.EventWOSEndstopDataReceived)] = (OnEndstopDataAction)(d => seen.Add($"endstop {d.xmin} {d.zmin} {d.zmax}")),
+            [nameof(rest.EventWOSParamsDataReceived)] = (OnParamsDataAction)(d => seen.Add("params " + string.Join(",", d.ParamList))),
+            [nameof(rest.EventWOSUpdateStatusReceived)] = (OnUpdateStatusDataAction)(d => seen.Add($"update {d.device} {d.status}")),
+            [nameof(rest.EventWOSLogSummaryReceived)] = (OnLogSummaryDataAction)(d => seen.Add($"summary {d.boot_count} {d.str_total_print_time} {d.str_last_print_time}")),
+            [nameof(rest.EventWOSLogBootReceived)] = (OnLogBootDataAction)(d => seen.Add($"boot {d.id} {d.time}")),
+            [nameof(rest.EventWOSLogPrintReceived)] = (OnLogPrintDataAction)(d => seen.Add($"print {d.file} {d.stime_used} {d.filament_used}")),
+            [nameof(rest.EventWOSLogErrorReceived)] = (OnLogErrorDataAction)(d => seen.Add($"log_error {d.id} {d.error} {d.temp0} {d.temp1}")),
+        };
+        string[] Next(int count) => Enumerable.Range(0, count).Select(_ => seen.TryTake(out var s, 5000) ? s : "nothing").ToArray();
+        foreach (var (name, handler) in handlers) typeof(IRestService).GetEvent(name).AddEventHandler(rest, handler);
+        try
+        {
+            rest.Connect();
+            Assert.Equal(new[] { "Connected", "option True False -0.25", "endstop True False True", "params 12.5,40,3",
+                "update motor done", "summary 14 1d1h1m1s 1h2m5s", "boot 14 2024-05-02 08:00",
+                "print cube.gcode 1h2m5s 1200", "log_error 2 E12 heater 215 -1" }, Next(9));
 
-        var endstop = new WOSEndstopData(JObject.Parse("""{"endstop":{"zmin":true}}"""));
-        Assert.True(endstop.zmin);
-        Assert.False(endstop.xmin || endstop.runout0);
-        Assert.False(new WOSEndstopData(new JObject()).zmin);
+            foreach (var message in new[] { """{"option":{"silence_mode":true}}""", """{"endstop":{"zmin":true}}""",
+                """{"params":["x"]}""", """{"update":{"device":"screen","status":"failed"}}""",
+                """{"log_summary":{"boot_count":15,"total_print_time":60,"last_print_time":59}}""", """{"log_boot":{"time":"09:30"}}""",
+                """{"log_print":{"file":"gear.gcode","time_used":59}}""", """{"log_error":{"error":"E3"}}""", """{"nope":1}""" })
+                PlatformHost.Printer.Push(JObject.Parse(message));
+            Assert.Equal(new[] { "option False True 0", "endstop False True False", "params x", "update screen failed",
+                "summary 15 1m0s 59s", "boot -1 09:30", "print gear.gcode 59s -1", "log_error -1 E3 -1 -1", "error" }, Next(9));
 
-        Assert.Equal(new[] { "1", "x" }, new WOSParamsData(JObject.Parse("""{"params":[1,"x"]}""")).ParamList);
-        Assert.Null(new WOSParamsData(null).ParamList);
-
-        var boot = new WOSLogBootData(JObject.Parse("""{"time":"08:00"}"""));
-        Assert.Equal(("08:00", -1), (boot.time, boot.id));
-
-        var error = new WOSLogErrorData(JObject.Parse("""{"id":4,"error":"E12","temp0":215}"""));
-        Assert.Equal((4, "E12", 215, -1, -1, ""), (error.id, error.error, error.temp0, error.temp1, error.bed, error.time));
-
-        var print = new WOSLogPrintData(JObject.Parse("""{"file":"cube.gcode","time_used":3725}"""));
-        Assert.Equal(("cube.gcode", "1h2m5s", -1), (print.file, print.stime_used, print.filament_used));
-        Assert.Equal("-1s", new WOSLogPrintData(new JObject()).stime_used);
-
-        var summary = JsonConvert.DeserializeObject<WOSLogSummaryData>("""{"boot_count":3,"total_print_time":90061,"last_print_time":59}""");
-        Assert.Equal((3, "1d1h1m1s", "59s"), (summary.boot_count, summary.str_total_print_time, summary.str_last_print_time));
+            rest.Close();
+            PlatformHost.Printer.Push(JObject.Parse("""{"log_boot":{"id":1}}"""));
+            Assert.Equal("Disconnected", Next(1)[0]);
+            Assert.False(seen.TryTake(out _, 500));
+        }
+        finally
+        {
+            foreach (var (name, handler) in handlers) typeof(IRestService).GetEvent(name).RemoveEventHandler(rest, handler);
+        }
     }
 
     [Theory]

@@ -1,11 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CallaRen.Helper;
 using CallaRen.WOS;
+using CallaRen.WOS.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WCloud.Client.IOT;
@@ -14,8 +17,8 @@ namespace CallaRen.Services
 {
     /// <summary>
     /// Talks to the WOS server at http://{IP}/ over plain HTTP; the trackers ask through Get,
-    /// GetStream and PostJson. No push channel is opened, so of the events only the state and
-    /// error events are raised here.
+    /// GetStream and PostJson. Connect opens the push channel, a WebSocket at ws://{IP}/ws, whose
+    /// messages raise the data events.
     /// </summary>
     public class RestService : IRestService
     {
@@ -51,6 +54,9 @@ namespace CallaRen.Services
         /// </summary>
         public bool DemoMode { get; set; }
 
+        private const string PushPath = "ws";
+        private ClientWebSocket socket;
+
         public RestService()
         {
             ServerState = WOSServerState.Disconnected;
@@ -65,12 +71,84 @@ namespace CallaRen.Services
             deviceManager = new WOSDeviceManager();
         }
 
-        public void Connect() => SetState(WOSServerState.Connected);
+        /// <summary>
+        /// Connected once the push channel is open; a failure to open it gives EventWOSError, and
+        /// its end gives Disconnected. In demo mode nothing is opened.
+        /// </summary>
+        public void Connect()
+        {
+            if (DemoMode) SetState(WOSServerState.Connected);
+            else _ = Listen(socket = new ClientWebSocket());
+        }
 
         /// <summary>
-        /// The Disconnected state makes the profile tracker drop its cached profiles.
+        /// The Disconnected state makes the profile tracker drop its cached profiles. The channel
+        /// closed here raises nothing more.
         /// </summary>
-        public void Close() => SetState(WOSServerState.Disconnected);
+        public void Close()
+        {
+            var closed = socket;
+            socket = null;
+            closed?.Abort();
+            SetState(WOSServerState.Disconnected);
+        }
+
+        private async Task Listen(ClientWebSocket ws)
+        {
+            using (ws)
+            {
+                try
+                {
+                    await ws.ConnectAsync(new Uri($"ws://{IP}/{PushPath}"), CancellationToken.None);
+                    if (socket == ws) SetState(WOSServerState.Connected);
+                    var buffer = new byte[8192];
+                    using var message = new MemoryStream();
+                    while (true)
+                    {
+                        var result = await ws.ReceiveAsync(buffer, CancellationToken.None);
+                        if (result.MessageType == WebSocketMessageType.Close) break;
+                        message.Write(buffer, 0, result.Count);
+                        if (!result.EndOfMessage) continue;
+                        if (socket == ws) Receive(Encoding.UTF8.GetString(message.ToArray()));
+                        message.SetLength(0);
+                    }
+                }
+                catch (Exception e)
+                {
+                    if (socket == ws) EventWOSError?.Invoke(e.Message);
+                }
+            }
+            if (socket == ws) SetState(WOSServerState.Disconnected);
+        }
+
+        /// <summary>
+        /// A message is one JSON object whose one key names its kind; option, endstop and params
+        /// are read from the whole message, the others from the key's value.
+        /// </summary>
+        private void Receive(string text)
+        {
+            try
+            {
+                var message = JObject.Parse(text);
+                var kind = message.Properties().Single();
+                switch (kind.Name)
+                {
+                    case "option": EventWOSOptionDataReceived?.Invoke(new WOSOptionData(message)); break;
+                    case "endstop": EventWOSEndstopDataReceived?.Invoke(new WOSEndstopData(message)); break;
+                    case "params": EventWOSParamsDataReceived?.Invoke(new WOSParamsData(message)); break;
+                    case "update": EventWOSUpdateStatusReceived?.Invoke(kind.Value.ToObject<WOSUpdatStatusData>()); break;
+                    case "log_summary": EventWOSLogSummaryReceived?.Invoke(kind.Value.ToObject<WOSLogSummaryData>()); break;
+                    case "log_boot": EventWOSLogBootReceived?.Invoke(new WOSLogBootData((JObject)kind.Value)); break;
+                    case "log_print": EventWOSLogPrintReceived?.Invoke(new WOSLogPrintData((JObject)kind.Value)); break;
+                    case "log_error": EventWOSLogErrorReceived?.Invoke(new WOSLogErrorData((JObject)kind.Value)); break;
+                    default: EventWOSError?.Invoke("Unknown WOS message: " + kind.Name); break;
+                }
+            }
+            catch (Exception e)
+            {
+                EventWOSError?.Invoke(e.Message);
+            }
+        }
 
         private void SetState(WOSServerState state)
         {
@@ -141,15 +219,16 @@ namespace CallaRen.Services
         }
 
         /// <summary>
-        /// Posts data as JSON and returns the reply body. A WebException (an HTTP error status or
-        /// no connection) is let through for the caller to read the status.
+        /// Posts data as JSON and returns the reply body. A WebException (an HTTP error status, no
+        /// connection or a malformed address) is let through for the caller to read the status.
         /// </summary>
         public async Task<string> PostJson(string location, JObject data)
         {
             if (DemoMode) return "";
             using var client = new TimeoutWebClient() { Encoding = Encoding.UTF8 };
             client.Headers[HttpRequestHeader.ContentType] = "application/json";
-            return await client.UploadStringTaskAsync(Url(location), data.ToString(Formatting.None));
+            try { return await client.UploadStringTaskAsync(Url(location), data.ToString(Formatting.None)); }
+            catch (UriFormatException e) { throw new WebException(e.Message, e); }
         }
     }
 }

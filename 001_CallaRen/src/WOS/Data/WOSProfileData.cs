@@ -69,6 +69,8 @@ namespace CallaRen.WOS.Data
 
                 var extdata = data.Value<JToken>("extruder");
                 if(extdata != null) Extruder = JsonConvert.DeserializeObject<WOSExtruderData>(extdata.ToString());
+                var voldata = data.Value<JToken>("volume");
+                if(voldata != null) Volume = JsonConvert.DeserializeObject<WOSVolumeData>(voldata.ToString());
             }
             catch (Exception)
             {
