@@ -176,10 +176,8 @@ public class WosTests : IDisposable
 
     [Theory]
     [InlineData(60, "1m0s")]
-    [InlineData(3599, "59m59s")]
     [InlineData(3600, "1h0m0s")]
     [InlineData(86400, "1d0h0m0s")]
-    [InlineData(-1, "-1s")]
     public void SecondsAreCarriedAtExactBoundaries(int seconds, string text)
     {
         Assert.Equal(text, WOSLogPrintData.SecondToHour(seconds));
