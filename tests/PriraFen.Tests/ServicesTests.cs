@@ -144,14 +144,14 @@ public class ServicesTests
         service.Remove("stale");
     }
 
-    private static async Task<CallaRen.Models.LocationData> LookUpLocation()
+    private static async Task<CallaRen.Models.LocationData> LookUpLocation(Func<bool> done = null)
     {
         var saved = LocationHelper.Location;
         LocationHelper.Location = new();
         try
         {
             LocationHelper.UpdateLocation();
-            await WaitFor(() => LocationHelper.Location.Country != null);
+            await WaitFor(done ?? (() => LocationHelper.Location.Country != null));
             return LocationHelper.Location;
         }
         finally { LocationHelper.Location = saved; }
@@ -169,15 +169,13 @@ public class ServicesTests
         var output = Console.Out;
         var log = new StringWriter();
         AppSettings.IPLookupUrl = PlatformHost.Files.Publish("ip.php", "203.0.113.9"u8.ToArray());
-        LocationHelper.Location = new();
         Console.SetOut(log);
         try
         {
-            LocationHelper.UpdateLocation();
-            await WaitFor(() => log.ToString().Contains("请求发生异常"));
-            Assert.Equal(("203.0.113.9", null), (LocationHelper.Location.IPAddress, LocationHelper.Location.Citiy));
+            var unknown = await LookUpLocation(() => log.ToString().Contains("请求发生异常"));
+            Assert.Equal(("203.0.113.9", null), (unknown.IPAddress, unknown.Citiy));
         }
-        finally { Console.SetOut(output); AppSettings.IPLookupUrl = first; LocationHelper.Location = location; }
+        finally { Console.SetOut(output); AppSettings.IPLookupUrl = first; }
     }
 
     [Fact]
