@@ -198,6 +198,7 @@ public class CookieCanvasView : SKCanvasView
             _selectedShapeIndex = -1;
             _selectedShapeIndices.Clear();
             NeedSvgPostProcess = false; // 重置SVG后处理标志
+            UpdateSelectedState();
             InvalidateSurface();
         }
     }
@@ -226,7 +227,7 @@ public class CookieCanvasView : SKCanvasView
     BindableProperty.Create(
         nameof(HasSelectedShape),
         typeof(bool),
-        typeof(SVGCanvasView),
+        typeof(CookieCanvasView),
         false,
         BindingMode.TwoWay,
         propertyChanged: OnHasSelectedShapeChanged);
@@ -928,10 +929,10 @@ public class CookieCanvasView : SKCanvasView
             // 从位图创建SKImage对象并返回图像
             try
             {
-                var image = SKImage.FromBitmap(bitmap);
+                using var image = SKImage.FromBitmap(bitmap);
                 if (image == null) return null;
 
-                var data = image.Encode(SKEncodedImageFormat.Png, 100);
+                using var data = image.Encode(SKEncodedImageFormat.Png, 100);
                 if (data == null) return null;
 
                 var stream = new MemoryStream();
@@ -977,10 +978,10 @@ public class CookieCanvasView : SKCanvasView
 			// 从位图创建SKImage对象并返回图像
 			try
             {
-                var image = SKImage.FromBitmap(bitmap);
+                using var image = SKImage.FromBitmap(bitmap);
                 if (image == null) return null;
 
-                var data = image.Encode(SKEncodedImageFormat.Png, 100);
+                using var data = image.Encode(SKEncodedImageFormat.Png, 100);
                 if (data == null) return null;
 
                 var stream = new MemoryStream();
@@ -1069,6 +1070,10 @@ public class CookieCanvasView : SKCanvasView
                 // to 2000 high gives 1.5 and 1, so strokes stay 1x.
                 double widthScale = canvasWidth / lastWidth;
                 double heightScale = canvasHeight / lastHeight;
+                var resize = SKMatrix.CreateScale((float)widthScale, (float)heightScale);
+                // The outline, the inner cutters and the fit matrix for later cutters scale too.
+                outPath?.Transform(resize);
+                _svgMatrix = SKMatrix.Concat(resize, _svgMatrix);
                 foreach (var shape in Shapes)
                 {
                     shape.StartPoint = new SKPoint(shape.StartPoint.X * (float)widthScale, shape.StartPoint.Y * (float)heightScale);
@@ -1080,8 +1085,7 @@ public class CookieCanvasView : SKCanvasView
                             shape.Points[i] = new SKPoint(shape.Points[i].X * (float)widthScale, shape.Points[i].Y * (float)heightScale);
                         }
                     }
-                    // The outline path is not rescaled here, so it stops matching the shapes after
-                    // a resize.
+                    shape.Path?.Transform(resize);
                     shape.LineWidth *= (float)Math.Min(widthScale, heightScale);
                     if (shape.Type == ShapeType.Text)
                     {
@@ -1303,6 +1307,8 @@ public class CookieCanvasView : SKCanvasView
             if (index < Shapes.Count)
             {
                 var bounds = GetShapeBounds(Shapes[index]);
+                // Shapes without bounds, such as inner cutters, do not pull the centre to 0,0.
+                if (bounds.IsEmpty) continue;
                 minX = Math.Min(minX, bounds.Left);
                 minY = Math.Min(minY, bounds.Top);
                 maxX = Math.Max(maxX, bounds.Right);

@@ -38,7 +38,7 @@ namespace PelteLix
                     // A single point draws nothing, not even a dot.
                     if (Points.Count > 1)
                     {
-                        var path = new SKPath();
+                        using var path = new SKPath();
 
                         // 첫 번째 점을 둥글게 채우기
                         var firstPoint = Points[0];
@@ -52,9 +52,8 @@ namespace PelteLix
 
                         // Each interior point becomes a control point and the curve ends at the
                         // midpoint to the next one, which keeps the joins smooth. With points
-                        // (0,0),(10,0),(10,10) it curves through (10,0) to (10,5). The curve stops
-                        // at the last midpoint, not at the last point; the end disc covers the
-                        // gap.
+                        // (0,0),(10,0),(10,10) it curves through (10,0) to (10,5), and a line then
+                        // runs on from the last midpoint to the last point.
                         for (int i = 1; i < Points.Count - 1; i++)
                         {
                             var midPoint = new SKPoint(
@@ -62,6 +61,7 @@ namespace PelteLix
                                 (Points[i].Y + Points[i + 1].Y) / 2);
                             path.QuadTo(Points[i], midPoint);
                         }
+                        path.LineTo(Points[Points.Count - 1]);
 
                         canvas.DrawPath(path, paint);
 
@@ -117,6 +117,7 @@ namespace PelteLix
                         StrokeCap = SKStrokeCap.Round,
                         StrokeJoin = SKStrokeJoin.Round,
                     };
+                    using (eraserPaint)
                     using (var path = new SKPath())
                     {
                         // Points[0] throws when Points is empty, unlike HandDraw, which checks the

@@ -35,7 +35,7 @@ namespace PelteLix
                     // Fewer than two points draws nothing.
                     if (Points.Count > 1)
                     {
-                        var path = new SKPath();
+                        using var path = new SKPath();
 
                         // 첫 번째 점을 둥글게 채우기
                         var firstPoint = Points[0];
@@ -47,7 +47,7 @@ namespace PelteLix
 
                         // Smooths by using each interior point as a control point and ending at
                         // the midpoint to the next. Points (0,0),(4,0),(4,4) give a curve ending
-                        // at (4,2). The end disc covers the rest of the way to the last point.
+                        // at (4,2), and a line then runs on to the last point.
                         for (int i = 1; i < Points.Count - 1; i++)
                         {
                             var midPoint = new SKPoint(
@@ -55,6 +55,7 @@ namespace PelteLix
                                 (Points[i].Y + Points[i + 1].Y) / 2);
                             path.QuadTo(Points[i], midPoint);
                         }
+                        path.LineTo(Points[Points.Count - 1]);
 
                         canvas.DrawPath(path, paint);
 
@@ -108,6 +109,7 @@ namespace PelteLix
                         StrokeCap = SKStrokeCap.Round,
                         StrokeJoin = SKStrokeJoin.Round,
                     };
+                    using (eraserPaint)
                     using (var path = new SKPath())
                     {
                         // Needs at least one point or the index throws.

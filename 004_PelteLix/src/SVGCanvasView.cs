@@ -151,6 +151,7 @@ public class SVGCanvasView : SKCanvasView
             _selectedShapeIndex = -1;
             _selectedShapeIndices.Clear();
             NeedSvgPostProcess = false;
+            UpdateSelectedState();
             InvalidateSurface();
         }
     }
@@ -232,7 +233,7 @@ public class SVGCanvasView : SKCanvasView
         {
             // Rectangle plus circle with even-odd filling leaves the circle unfilled, so only the
             // area outside the round print area is greyed.
-            var clearPath = new SKPath();
+            using var clearPath = new SKPath();
             clearPath.AddRect(new SKRect(0, 0, info.Width, info.Height));
             clearPath.AddCircle(info.Width / 2, info.Height / 2, Math.Min(info.Width, info.Height) / 2);
             clearPath.FillType = SKPathFillType.EvenOdd;
@@ -482,12 +483,12 @@ public class SVGCanvasView : SKCanvasView
 
             // SKBitmap → SKImage → SKData → MemoryStream(PNG)
             try { 
-                var image = SKImage.FromBitmap(bitmap);
+                using var image = SKImage.FromBitmap(bitmap);
                 // Null is returned whenever the image or the PNG encoding fails, so callers must
                 // handle a null stream.
                 if (image == null) return null;
 
-                var skData = image.Encode(SKEncodedImageFormat.Png, 100);
+                using var skData = image.Encode(SKEncodedImageFormat.Png, 100);
                 if (skData == null) return null;
 
                 var memoryStream = new MemoryStream();

@@ -91,7 +91,7 @@ namespace PelteLix
                     var skCanvas = SKSvgCanvas.Create(new SKRect(0, 0, svgWidth, svgHeight), memStream);
                     // do the drawing on the SvgCanvas.
 
-                    SKPaint paint = new SKPaint
+                    using SKPaint paint = new SKPaint
                     {
                         Style = SKPaintStyle.Fill,
                         IsAntialias = true,

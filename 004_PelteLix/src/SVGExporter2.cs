@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Schema;
@@ -222,7 +223,8 @@ namespace PelteLix
         private Path64 ParseSvgPathData(string pathData)
         {
             // Supports only M, L, H and V commands and their relative forms; curve and arc
-            // commands are ignored, so their numbers are skipped one by one.
+            // commands add no points, but their end point becomes the current point. Each further
+            // subpath goes to subjects as a polygon of its own.
             Path64 result = new Path64();
 
             try
@@ -268,10 +270,14 @@ namespace PelteLix
                             if (i + 1 < parts.Length)
                             {
                                 float x, y;
-                                // float.TryParse uses the current culture, so decimals like "1.5"
-                                // can fail where the decimal separator is a comma.
-                                if (float.TryParse(part, out x) && float.TryParse(parts[i + 1], out y))
+                                // Numbers are read with the invariant culture, as SVG writes them.
+                                if (float.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(parts[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                                 {
+                                    if (result.Count > 0)
+                                    {
+                                        subjects.Add(result);
+                                        result = new Path64();
+                                    }
                                     if (command == 'm')
                                     {
                                         x += currentX;
@@ -296,7 +302,7 @@ namespace PelteLix
                             if (i + 1 < parts.Length)
                             {
                                 float x, y;
-                                if (float.TryParse(part, out x) && float.TryParse(parts[i + 1], out y))
+                                if (float.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(parts[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                                 {
                                     if (command == 'l')
                                     {
@@ -316,7 +322,7 @@ namespace PelteLix
                         case 'H': // horizontal lineto абсолютна
                         case 'h': // horizontal lineto відносна
                             float hx;
-                            if (float.TryParse(part, out hx))
+                            if (float.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out hx))
                             {
                                 if (command == 'h')
                                     hx += currentX;
@@ -329,7 +335,7 @@ namespace PelteLix
                         case 'V': // vertical lineto абсолютна
                         case 'v': // vertical lineto відносна
                             float vy;
-                            if (float.TryParse(part, out vy))
+                            if (float.TryParse(part, NumberStyles.Float, CultureInfo.InvariantCulture, out vy))
                             {
                                 if (command == 'v')
                                     vy += currentY;
@@ -337,6 +343,27 @@ namespace PelteLix
                                 currentY = vy;
                                 result.Add(new Point64((long)currentX, (long)vy));
                             }
+                            break;
+
+                        case 'C': case 'c': case 'S': case 's': case 'Q': case 'q':
+                        case 'T': case 't': case 'A': case 'a':
+                            // The last pair of the command's numbers is its end point.
+                            char upper = char.ToUpper(command);
+                            int count = upper == 'C' ? 6 : upper == 'A' ? 7 : upper == 'T' ? 2 : 4;
+                            float ex, ey;
+                            if (i + count - 1 < parts.Length
+                                && float.TryParse(parts[i + count - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out ex)
+                                && float.TryParse(parts[i + count - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out ey))
+                            {
+                                if (char.IsLower(command))
+                                {
+                                    ex += currentX;
+                                    ey += currentY;
+                                }
+                                currentX = ex;
+                                currentY = ey;
+                            }
+                            i += count - 1;
                             break;
 
                         case 'Z':
@@ -378,7 +405,7 @@ namespace PelteLix
                 for (int i = 0; i < parts.Length - 1; i += 2)
                 {
                     float x, y;
-                    if (float.TryParse(parts[i], out x) && float.TryParse(parts[i + 1], out y))
+                    if (float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(parts[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
                     {
                         result.Add(new Point64((long)x, (long)y));
                     }
@@ -496,8 +523,7 @@ namespace PelteLix
         /// </summary>
         private void SavePathsToSVG(Paths64 paths, string filename, int width, int height)
         {
-            // Any write error is swallowed, so Start still reports true even if the file was not
-            // written.
+            // A write error is thrown on, so Start reports false and leaves the original file.
             try
             {
                 using (StreamWriter writer = new StreamWriter(filename))
@@ -552,6 +578,7 @@ namespace PelteLix
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
 

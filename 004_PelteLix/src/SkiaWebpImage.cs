@@ -30,8 +30,8 @@ namespace PelteLix
         }
 
         /// <summary>
-        /// Each change starts a new fire-and-forget load; a slower earlier load can finish last and
-        /// win.
+        /// Each change starts a new fire-and-forget load; a load whose source has changed meanwhile
+        /// is dropped, so the latest source wins.
         /// </summary>
         private static void OnSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
@@ -51,6 +51,7 @@ namespace PelteLix
                 return;
             }
 
+            var source = Source;
             try
             {
                 using (var client = new HttpClient())
@@ -62,8 +63,11 @@ namespace PelteLix
                         {
                             await stream.CopyToAsync(memoryStream);
                             memoryStream.Seek(0, SeekOrigin.Begin);
+                            if (source != Source) return;
                             // Decode gives null for undecodable data, which leaves the view blank.
+                            var previous = _bitmap;
                             _bitmap = SKBitmap.Decode(memoryStream);
+                            previous?.Dispose();
                             _canvasView.InvalidateSurface();
                         }
                     }

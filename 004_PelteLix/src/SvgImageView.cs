@@ -44,13 +44,14 @@ namespace PelteLix
                 try
                 {
                     _svg = new SKSvg();
-                    // Source is passed to SKSvg.Load, and any load failure is swallowed, leaving
-                    // the old picture shown if one was loaded earlier.
+                    // Source is passed to SKSvg.Load; a load failure is reported on the console and
+                    // leaves the view blank.
                     _svg.Load(Source);
                     _canvasView.InvalidateSurface();
                 }
                 catch (Exception ex)
                 {
+                    Console.WriteLine("Error loading svg: " + ex.Message);
                 }
             }
         }

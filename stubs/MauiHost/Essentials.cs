@@ -46,6 +46,8 @@ class HostSecureStorage : ISecureStorage
 
     public Task SetAsync(string key, string value)
     {
+        // A phone's secure storage refuses a null value.
+        ArgumentNullException.ThrowIfNull(value);
         lock (gate)
         {
             var values = Read();

@@ -131,6 +131,10 @@ public class ChatTests : IAsyncLifetime
         var stored = await storage.Chat_Msg_GetAsync(Inbox, 0);
         Assert.Equal(2, stored.Count);
         Assert.All(stored, m => Assert.False(m.isNew));
+
+        // A message of another conversation in the inbox stays out of this conversation's.
+        await storage.Chat_Msg_SaveAsync(new ChatLocalMessage { Id = reply.Id + 1000, InboxIdentifier = Inbox, ConversationId = reply.ConversationId + 1 }, false);
+        Assert.Equal(stored.Select(m => m.Id), (await chat.GetLastNewMsgsAsync()).Select(m => m.Id));
     }
 
     [Fact]

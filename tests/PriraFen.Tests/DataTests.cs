@@ -82,6 +82,9 @@ public class DataTests
         });
         var stored = await SimpleStorage.GetUserSimpleInfoAsync();
         Assert.Equal(("tok", "me@example.com"), (stored.Token, stored.Account));
+        // Secure storage refuses a null name: logged, and the last name stays.
+        SimpleStorage.SetLastLoginUsernameAsync(null);
+        Assert.Equal("me@example.com", await storage.LastLoginUsername_GetAsync());
 
         storage.UserSimpleInfo_Clear();
         var cleared = await SimpleStorage.GetUserSimpleInfoAsync();

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Microsoft.Maui.Graphics;
 using PelteLix;
@@ -124,6 +125,11 @@ public class PelteLixTests : IDisposable
         Assert.False(Dark(png.GetPixel(750, 600)));
         var text = canvas.Shapes[4].GetTextBounds();
         Assert.Contains(Enumerable.Range((int)text.Left, (int)text.Width), x => Dark(png.GetPixel(x, (int)text.MidY)));
+
+        // A stroke of two points is drawn all the way between them.
+        Draw(canvas, ShapeType.HandDraw, (100, 800), (500, 800));
+        using var stroke = Png(canvas.GenerateBmpStream());
+        Assert.True(Dark(stroke.GetPixel(300, 800)));
     }
 
     [Fact]
@@ -196,6 +202,18 @@ public class PelteLixTests : IDisposable
             using var shapes = Png(canvas.GenerateBmpStream());
             Assert.True(Dark(shapes.GetPixel(550, 550)));
             Assert.False(Dark(shapes.GetPixel(100, 550)));
+
+            // Select all scales a drawn shape about its own centre: the cutter has no bounds.
+            Draw(canvas, ShapeType.Rectangle, (600, 600), (800, 800));
+            canvas.SelectAllShapes();
+            canvas.ScaleSelectedShape(2);
+            Assert.Equal(new SKPoint(500, 500), canvas.Shapes[1].StartPoint);
+
+            // A view twice as wide scales the outline and the cutter with the shapes.
+            Show(canvas, 800, 400);
+            Assert.Equal(605f, inner.Path.Bounds.Left, 2);
+            using var wider = Png(canvas.GenerateOuterBmpStream());
+            Assert.True(Dark(wider.GetPixel(2050, 550)));
         }
         finally
         {
@@ -251,8 +269,11 @@ public class PelteLixTests : IDisposable
         canvas.DeleteSelectedShape();
         Assert.Equal(ShapeType.Line, Assert.Single(canvas.Shapes).Type);
         Assert.False(canvas.HasSelectedShape);
+        canvas.SetSelectMode(false);
+        Draw(canvas, ShapeType.HandDraw, (200, 900), (500, 900));
 
         using var png = Png(canvas.GenerateBmpStream());
+        Assert.True(Dark(png.GetPixel(350, 900)));
         Assert.True(Dark(png.GetPixel(550, 550)));
         Assert.False(Dark(png.GetPixel(60, 60)));
         Assert.True(Dark(png.GetPixel(550, 15)));
@@ -410,6 +431,38 @@ public class PelteLixTests : IDisposable
         var ys = numbers.Where((_, i) => i % 2 == 1).ToArray();
         Assert.Equal((93L, 707L), (xs.Min(), xs.Max()));
         Assert.Equal((993L, 1407L), (ys.Min(), ys.Max()));
+    }
+
+    [Fact]
+    public void SvgExporter2_KeepsTheOriginalWhenTheResultCannotBeWritten()
+    {
+        var file = WriteSvg(folder, "drawing.svg", "viewBox=\"0 0 2000 2000\"><path d=\"M 100 100 L 700 100 L 700 700 L 100 700 Z\"/>");
+        Assert.False(new SVGExporter2().Start(file, Path.Combine(folder, "missing"), true));
+        Assert.True(File.Exists(file));
+    }
+
+    [Fact]
+    public void SvgExporter2_ReadsSubpathsCurvesAndDecimalsInAnyCulture()
+    {
+        // Two squares in one path, the first with a curve before relative lines; a third in
+        // decimals, read where the decimal separator is a comma.
+        var file = WriteSvg(folder, "drawing.svg", "viewBox=\"0 0 2000 2000\">"
+            + "<path d=\"M 100 100 C 150 50 250 50 300 100 l 200 0 l 0 400 L 100 500 Z M 1000 100 L 1500 100 L 1500 500 L 1000 500 Z\"/>"
+            + "<path d=\"M 100.5 1000.5 L 500.5 1000.5 L 500.5 1500.5 L 100.5 1500.5 Z\"/>");
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Assert.True(new SVGExporter2().Start(file, folder)); }
+        finally { CultureInfo.CurrentCulture = culture; }
+
+        var svg = new SkiaSharp.Extended.Svg.SKSvg();
+        svg.Load(Path.Combine(folder, "svg_fixed3.svg"));
+        using var surface = SKSurface.Create(new SKImageInfo(2000, 2000));
+        surface.Canvas.DrawPicture(svg.Picture);
+        using var shot = SKBitmap.FromImage(surface.Snapshot());
+        Assert.Equal(SKColors.DarkRed, shot.GetPixel(450, 300));
+        Assert.Equal(SKColors.White, shot.GetPixel(750, 200));
+        Assert.Equal(SKColors.DarkRed, shot.GetPixel(1250, 300));
+        Assert.Equal(SKColors.DarkRed, shot.GetPixel(300, 1250));
     }
 
     [Theory]

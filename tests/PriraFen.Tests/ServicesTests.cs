@@ -241,6 +241,23 @@ public class ServicesTests
             Assert.Equal((30, 20), (fromStream.Width, fromStream.Height));
         }
         Assert.Null(MetaDataHelper.GetImageSize(notImage));
+
+        // A photo whose Exif orientation is a quarter turn (6): shown 20 wide and 30 high.
+        var photo = Path.Combine(FileSystem.CacheDirectory, "size-test.jpg");
+        using (var bitmap = new SKBitmap(30, 20))
+        using (var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90))
+        {
+            byte[] exif = { 0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0,
+                (byte)'M', (byte)'M', 0, 42, 0, 0, 0, 8, 0, 1, 0x01, 0x12, 0, 3, 0, 0, 0, 1, 0, 6, 0, 0, 0, 0, 0, 0 };
+            var jpeg = data.ToArray();
+            File.WriteAllBytes(photo, jpeg[..2].Concat(exif).Concat(jpeg[2..]).ToArray());
+        }
+        Assert.Equal((20, 30), (MetaDataHelper.GetImageSize(photo).Width, MetaDataHelper.GetImageSize(photo).Height));
+        using (var stream = File.OpenRead(photo))
+        {
+            var fromStream = MetaDataHelper.GetImageSize(stream);
+            Assert.Equal((20, 30), (fromStream.Width, fromStream.Height));
+        }
     }
 
     /// <summary>Stands for a permission of the platform: its state and the user's answer.</summary>

@@ -17,24 +17,28 @@ namespace CallaRen.Data
         /// MemoryStorage() directly replaces the shared instance.
         /// </summary>
         static MemoryStorage storage;
+        static readonly object storageLock = new object();
         private readonly Task _initializationTask;
 
         UserSimpleInfo simpleuser;
         UserEntity userinfo;
 
         /// <summary>
-        /// Lazy creation without a lock. Two threads that both see null each build an instance, and
-        /// each one starts its own initialization task.
+        /// Lazy creation under a lock, so two threads that both ask first share one instance and one
+        /// initialization task.
         /// </summary>
         public static MemoryStorage Instance
         {
             get
             {
-                if (storage == null)
+                lock (storageLock)
                 {
-                    storage = new MemoryStorage();
+                    if (storage == null)
+                    {
+                        storage = new MemoryStorage();
+                    }
+                    return storage;
                 }
-                return storage;
             }
         }
 
@@ -310,8 +314,8 @@ namespace CallaRen.Data
                     // The cache file is named after the last URL segment, so two avatar URLs with
                     // the same file name overwrite each other.
                     string filename = Path.GetFileName(imageUrl);
-                    var httpClient = new HttpClient();
-                    var response = await httpClient.GetAsync(imageUrl);
+                    using var httpClient = new HttpClient();
+                    using var response = await httpClient.GetAsync(imageUrl);
 
                     if (response.IsSuccessStatusCode)
                     {

@@ -306,9 +306,9 @@ namespace CallaRen.Data
 
         public async Task<List<ChatLocalMessage>> GetChatInboxMsgsAsync(string inboxIdentifier, int conversationId)
         {
-            // conversationId is not used in this query, so messages from every conversation in the
-            // inbox are returned, oldest first.
-            var entity = await dbConnection.Table<ChatLocalMessage>().OrderBy(v => v.CreatedAt).Where(v => v.InboxIdentifier == inboxIdentifier).ToListAsync();
+            // Messages of that conversation, oldest first; a conversationId of 0 returns every
+            // conversation in the inbox.
+            var entity = await dbConnection.Table<ChatLocalMessage>().OrderBy(v => v.CreatedAt).Where(v => v.InboxIdentifier == inboxIdentifier && (conversationId == 0 || v.ConversationId == conversationId)).ToListAsync();
             return entity;
         }
 

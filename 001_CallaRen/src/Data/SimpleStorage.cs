@@ -126,12 +126,14 @@ namespace CallaRen.Data
         private static async Task<string> GetUserRefreshTokenAsync()
         {
             string refreshToken = "";
-            // Unlike the other readers, a failure here is swallowed without logging.
             try
             {
                 refreshToken = await SecureStorage.Default.GetAsync("RefreshToken");
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                LogService.Instance.SendExceptionLog(ex.ToString());
+            }
 
             return refreshToken;
         }
@@ -167,11 +169,19 @@ namespace CallaRen.Data
         }
 
         /// <summary>
-        /// No try/catch here, and async void means a storage exception is not caught by the caller.
+        /// Async void, so a storage exception, such as the one for a null username, is caught and
+        /// logged here.
         /// </summary>
         public static async void SetLastLoginUsernameAsync(string username)
         {
-            await SecureStorage.Default.SetAsync("LastUsername", username);
+            try
+            {
+                await SecureStorage.Default.SetAsync("LastUsername", username);
+            }
+            catch (Exception ex)
+            {
+                LogService.Instance.SendExceptionLog(ex.ToString());
+            }
         }
 
         /// <summary>

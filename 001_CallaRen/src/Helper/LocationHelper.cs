@@ -31,9 +31,9 @@ public class LocationHelper
         {
             using var client = new HttpClient();
             var response = await client.GetAsync(url);
+            // An error status counts as a failure, so an error page never becomes the address.
+            response.EnsureSuccessStatusCode();
             var responseBody = await response.Content.ReadAsStringAsync();
-            // The body is stored as-is, without checking the status code, so an error page would
-            // become the address.
             Location.IPAddress = responseBody;
             Console.WriteLine("IP: " + responseBody);
         }
@@ -45,6 +45,7 @@ public class LocationHelper
             {
                 using var client = new HttpClient();
                 var response = await client.GetAsync(url);
+                response.EnsureSuccessStatusCode();
                 var responseBody = await response.Content.ReadAsStringAsync();
                 Location.IPAddress = responseBody;
                 Console.WriteLine("IP: " + responseBody);

@@ -157,10 +157,10 @@ public static class MetaDataHelper
                         }
                     }
                 }
-                // Unlike the file variant, images ignore Orientation and return as soon as both
-                // sizes are positive, so rotated photos come back unswapped.
+                // As in the file variant, a quarter-turn Orientation swaps width and height.
                 if (isImage)
                 {
+                    bool isRotated = false;
                     foreach (var directory in directories)
                     {
                         foreach (var tag in directory.Tags)
@@ -170,8 +170,6 @@ public static class MetaDataHelper
                                 if (tag.Description.Contains("pixels"))
                                     height = int.Parse(tag.Description.Split(' ')[0]);
                                 else height = int.Parse(tag.Description);
-                                if (width > 0 && height > 0)
-                                    return new SizeData(width, height);
                             }
                             else if (tag.Name == "Image Width")
                             {
@@ -179,10 +177,27 @@ public static class MetaDataHelper
                                     width = int.Parse(tag.Description.Split(' ')[0]);
                                 else
                                     width = int.Parse(tag.Description);
+                            }
+                            else if (tag.Name == "Orientation")
+                            {
+                                if (tag.Description.Contains("Rotate 90 CW") || tag.Description.Contains("Rotate 270 CW"))
+                                {
+                                    isRotated = true;
+                                }
                                 if (width > 0 && height > 0)
+                                {
+                                    if (isRotated)
+                                        return new SizeData(height, width);
                                     return new SizeData(width, height);
+                                }
                             }
                         }
+                    }
+                    if (width > 0 && height > 0)
+                    {
+                        if (isRotated)
+                            return new SizeData(height, width);
+                        return new SizeData(width, height);
                     }
                 }
                 else

@@ -246,8 +246,8 @@ namespace CallaRen.Services
             {
                 ConnectState = ChatServerState.Disconnected;
                 WeakReferenceMessenger.Default.Send(new GlobalMessage("Disonnected"), "ChatMessage_State");
-                await cloudClient.ChatSocket.Disconnect();
                 cloudClient.ChatSocket.MessagesReceived -= OnChatMsgReceived;
+                await cloudClient.ChatSocket.Disconnect();
             }
             catch (Exception ex)
             {

@@ -252,10 +252,14 @@ namespace PriraFen.Services
                     List<CMSPurchaseLinkItem> items = response.SerialObj.data;
                     // The links are replaced only when the reply carries data; on failure or a
                     // null reply the previous links remain.
-                    purchaseLinkV1s.Clear();
-                    foreach (var item in items)
+                    // Replaced under a lock, so GetPurchaseLink never reads the list half filled.
+                    lock (purchaseLinkV1s)
                     {
-                        purchaseLinkV1s.Add(item.attributes);
+                        purchaseLinkV1s.Clear();
+                        foreach (var item in items)
+                        {
+                            purchaseLinkV1s.Add(item.attributes);
+                        }
                     }
                 }
             }
@@ -270,11 +274,14 @@ namespace PriraFen.Services
         /// </summary>
         public CMSPurchaseLinkV1 GetPurchaseLink(string pageName)
         {
-            foreach (var item in purchaseLinkV1s)
+            lock (purchaseLinkV1s)
             {
-                if (item.PageName == pageName)
+                foreach (var item in purchaseLinkV1s)
                 {
-                    return item;
+                    if (item.PageName == pageName)
+                    {
+                        return item;
+                    }
                 }
             }
             return null;
