@@ -4,6 +4,7 @@ using CallaRen.Data.Entities;
 using CallaRen.Data.Transport;
 using CallaRen.Models;
 using CommunityToolkit.Mvvm.Messaging;
+using CountlySDK;
 using Microsoft.Maui.Storage;
 using SQLite;
 using WCloud.Client.Door.Models;
@@ -82,8 +83,9 @@ public class DataTests
         });
         var stored = await SimpleStorage.GetUserSimpleInfoAsync();
         Assert.Equal(("tok", "me@example.com"), (stored.Token, stored.Account));
-        // Secure storage refuses a null name: logged, and the last name stays.
+        // Secure storage refuses a null name: caught and logged, and the last name stays.
         SimpleStorage.SetLastLoginUsernameAsync(null);
+        Assert.Contains(Countly.Instance.Exceptions.ToList(), e => e.Error.Contains("SetLastLoginUsernameAsync"));
         Assert.Equal("me@example.com", await storage.LastLoginUsername_GetAsync());
 
         storage.UserSimpleInfo_Clear();
