@@ -87,6 +87,16 @@ public class PelteLixTests : IDisposable
         return shot;
     }
 
+    // An SVG file drawn on a 2000 by 2000 surface.
+    private static SKBitmap Render(string file)
+    {
+        var svg = new SkiaSharp.Extended.Svg.SKSvg();
+        svg.Load(file);
+        using var surface = SKSurface.Create(new SKImageInfo(2000, 2000));
+        surface.Canvas.DrawPicture(svg.Picture);
+        return SKBitmap.FromImage(surface.Snapshot());
+    }
+
     private static bool Dark(SKColor c) => c.Alpha > 128 && c.Red < 128 && c.Green < 128 && c.Blue < 128;
 
     private static float Radius(SKPoint centre, SKPoint rim) => SKPoint.Distance(centre, rim);
@@ -242,11 +252,7 @@ public class PelteLixTests : IDisposable
         var cleaned = File.ReadAllText(file);
         Assert.Contains("fill=\"darkred\"", cleaned);
         Assert.True(cleaned.Length < 200 * 1024);
-        var svg = new SkiaSharp.Extended.Svg.SKSvg();
-        svg.Load(file);
-        using var surface = SKSurface.Create(new SKImageInfo(2000, 2000));
-        surface.Canvas.DrawPicture(svg.Picture);
-        using var shot = SKBitmap.FromImage(surface.Snapshot());
+        using var shot = Render(file);
         // The outline follows the drawing: filled on the middle diagonal, white in the gap beside it.
         Assert.Equal(SKColors.DarkRed, shot.GetPixel(1000, 1000));
         Assert.Equal(SKColors.White, shot.GetPixel(1164, 1000));
@@ -400,11 +406,7 @@ public class PelteLixTests : IDisposable
         var text = File.ReadAllText(file);
         Assert.Contains("viewBox=\"0 0 2000 2000\"", text);
         Assert.Contains("fill=\"#8B0000\"", text);
-        var svg = new SkiaSharp.Extended.Svg.SKSvg();
-        svg.Load(file);
-        using var surface = SKSurface.Create(new SKImageInfo(2000, 2000));
-        surface.Canvas.DrawPicture(svg.Picture);
-        using var shot = SKBitmap.FromImage(surface.Snapshot());
+        using var shot = Render(file);
         Assert.Equal(SKColors.DarkRed, shot.GetPixel(300, 1000));
         Assert.Equal(0, shot.GetPixel(700, 1000).Alpha);
         Assert.Equal(0, shot.GetPixel(1500, 1000).Alpha);
@@ -454,11 +456,7 @@ public class PelteLixTests : IDisposable
         try { Assert.True(new SVGExporter2().Start(file, folder)); }
         finally { CultureInfo.CurrentCulture = culture; }
 
-        var svg = new SkiaSharp.Extended.Svg.SKSvg();
-        svg.Load(Path.Combine(folder, "svg_fixed3.svg"));
-        using var surface = SKSurface.Create(new SKImageInfo(2000, 2000));
-        surface.Canvas.DrawPicture(svg.Picture);
-        using var shot = SKBitmap.FromImage(surface.Snapshot());
+        using var shot = Render(Path.Combine(folder, "svg_fixed3.svg"));
         Assert.Equal(SKColors.DarkRed, shot.GetPixel(450, 300));
         Assert.Equal(SKColors.White, shot.GetPixel(750, 200));
         Assert.Equal(SKColors.DarkRed, shot.GetPixel(1250, 300));

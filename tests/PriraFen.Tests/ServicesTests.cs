@@ -252,11 +252,12 @@ public class ServicesTests
             var jpeg = data.ToArray();
             File.WriteAllBytes(photo, jpeg[..2].Concat(exif).Concat(jpeg[2..]).ToArray());
         }
-        Assert.Equal((20, 30), (MetaDataHelper.GetImageSize(photo).Width, MetaDataHelper.GetImageSize(photo).Height));
+        var turned = MetaDataHelper.GetImageSize(photo);
+        Assert.Equal((20, 30), (turned.Width, turned.Height));
         using (var stream = File.OpenRead(photo))
         {
-            var fromStream = MetaDataHelper.GetImageSize(stream);
-            Assert.Equal((20, 30), (fromStream.Width, fromStream.Height));
+            var turnedFromStream = MetaDataHelper.GetImageSize(stream);
+            Assert.Equal((20, 30), (turnedFromStream.Width, turnedFromStream.Height));
         }
     }
 
