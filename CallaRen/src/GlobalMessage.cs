@@ -27,11 +27,10 @@ namespace CallaRen {
                 return mFloatData;
             }
         }
-        public GlobalMessage(string message, string data = null, int mValue=0, float floatdata=0) {
+        public GlobalMessage(string message, string data = null, int value=0, float floatdata=0) {
             mMessage = message;
             mData = data;
-            // The parameter shadows the field, so this. is required; without it the field stays 0.
-            this.mValue = mValue;
+            mValue = value;
             mFloatData = floatdata;
         }
     }

@@ -28,7 +28,7 @@ for (int i = 0; i < 50 && string.IsNullOrEmpty(LocationHelper.Location.Country);
 await ChatMessageService.Instance.WaitForHistoryCheckAsync();
 Console.WriteLine($"News: {CMSService.Instance.GetNewList().Count} item(s)");
 Console.WriteLine($"Chat: {ChatMessageService.Instance.ConnectState}");
-Console.WriteLine($"Address: {LocationHelper.Location.IPAddress} ({LocationHelper.Location.Citiy}, {LocationHelper.Location.Country})");
+Console.WriteLine($"Address: {LocationHelper.Location.IPAddress} ({LocationHelper.Location.City}, {LocationHelper.Location.Country})");
 Console.WriteLine("Running; press Enter or Ctrl+C to stop.");
 
 var stop = new TaskCompletionSource();

@@ -82,7 +82,7 @@ public class ChatTests : IAsyncLifetime
         await chat.DisconnectChatServer();
         Assert.True(await chat.EnsureInitializedAsync(email));
         Assert.Equal(opened.Id.ToString(), chat.ConversationId);
-        Assert.Contains(await storage.Chat_Msg_GetAsync(Inbox), c => c.Id == opened.Id && c.ContackIdentifier == userId);
+        Assert.Contains(await storage.Chat_Conversation_GetAsync(Inbox), c => c.Id == opened.Id && c.ContackIdentifier == userId);
     }
 
     [Fact]

@@ -162,7 +162,7 @@ public class ServicesTests
     {
         var location = await LookUpLocation();
         Assert.Equal("127.0.0.1", location.IPAddress);
-        Assert.Equal(LookupServer.Places["127.0.0.1"], (location.Citiy, location.Country));
+        Assert.Equal(LookupServer.Places["127.0.0.1"], (location.City, location.Country));
 
         // An address the location lookup doesn't know gets an answer without "city": logged, the app goes on.
         var first = AppSettings.IPLookupUrl;
@@ -173,7 +173,7 @@ public class ServicesTests
         try
         {
             var unknown = await LookUpLocation(() => log.ToString().Contains("请求发生异常"));
-            Assert.Equal(("203.0.113.9", null), (unknown.IPAddress, unknown.Citiy));
+            Assert.Equal(("203.0.113.9", null), (unknown.IPAddress, unknown.City));
         }
         finally { Console.SetOut(output); AppSettings.IPLookupUrl = first; }
     }
@@ -191,7 +191,7 @@ public class ServicesTests
         {
             var location = await LookUpLocation();
             Assert.Equal("127.0.0.1", location.IPAddress);
-            Assert.Equal("Shenzhen", location.Citiy);
+            Assert.Equal("Shenzhen", location.City);
         }
         finally { AppSettings.IPLookupUrl = first; }
     }

@@ -27,7 +27,7 @@ public class WosTests : IDisposable
     [Fact]
     public async Task VersionIsRead()
     {
-        await rest.GetVesrion(CancellationToken.None);
+        await rest.GetVersion(CancellationToken.None);
 
         Assert.Equal("2.4.1", rest.Version.Server);
         Assert.Equal("MB-2", rest.Version.Device_hardware);
@@ -42,9 +42,9 @@ public class WosTests : IDisposable
 
         Assert.True(rest.profileTracker.Hasprofiles);
         Assert.Equal(2, rest.profileTracker.Profiles.Count);
-        Assert.Equal("D2", rest.profileTracker.ActivateProfile.Model);
-        Assert.Equal(0.6f, rest.profileTracker.ActivateProfile.Extruder.NozzleDiameter);
-        var volume = rest.profileTracker.ActivateProfile.Volume;
+        Assert.Equal("D2", rest.profileTracker.ActiveProfile.Model);
+        Assert.Equal(0.6f, rest.profileTracker.ActiveProfile.Extruder.NozzleDiameter);
+        var volume = rest.profileTracker.ActiveProfile.Volume;
         Assert.Equal((300, 250, 400), (volume.Width, volume.Depth, volume.Height));
         Assert.Equal("Desk Two", rest.MachineName);
 

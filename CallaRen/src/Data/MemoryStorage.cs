@@ -225,7 +225,7 @@ namespace CallaRen.Data
         {
             return await dbContext.GetChatInboxMsgsAsync(inboxIdentifier, conversationId);
         }
-        public async Task<List<ChatConversationEntity>> Chat_Msg_GetAsync(string chatApiInboxIdentifier)
+        public async Task<List<ChatConversationEntity>> Chat_Conversation_GetAsync(string chatApiInboxIdentifier)
         {
             return await dbContext.GetChatConversationsAsync(chatApiInboxIdentifier);
         }
@@ -240,7 +240,7 @@ namespace CallaRen.Data
             return await dbContext.InsertMsgIfNotExists(msg);
         }
 
-        public async Task Chat_Msg_SetMsgAsync(int id)
+        public async Task Chat_Msg_SetReadAsync(int id)
         {
             await dbContext.SetMsgRead(id);
         }

@@ -48,10 +48,10 @@ namespace CallaRen.Data
             try
             {
                 // The final argument stores DateTime values as ticks.
-                dbConnection = new SQLiteAsyncConnection(DbSettings.DatabasePath, SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.SharedCache, true);
+                dbConnection = new SQLiteAsyncConnection(DbSettings.DatabasePath, DbSettings.Flags, true);
 
                 // Create tables
-                var res0 = await dbConnection.CreateTablesAsync(CreateFlags.None,
+                await dbConnection.CreateTablesAsync(CreateFlags.None,
                     typeof(UserEntity),
                     typeof(LicenseEntity),
                     typeof(Data.Search.HistoryEntity),
@@ -142,8 +142,7 @@ namespace CallaRen.Data
 
         public async Task<UserEntity> GetUserByIdAsync(string id)
         {
-            var user = await dbConnection.Table<UserEntity>().FirstOrDefaultAsync(s => s.Id == id);
-            return user;
+            return await dbConnection.Table<UserEntity>().FirstOrDefaultAsync(s => s.Id == id);
         }
 
         /// <summary>
@@ -203,14 +202,12 @@ namespace CallaRen.Data
         {
             // Matches the identifier against either DoorUserId or Email, but only within the given
             // inbox.
-            var entity = await dbConnection.Table<ChatContactEntity>().Where(s => (s.DoorUserId == doorIdOrEmail || s.Email == doorIdOrEmail) && s.InboxIdentifier == inboxIdentifier).FirstOrDefaultAsync();
-            return entity;
+            return await dbConnection.Table<ChatContactEntity>().Where(s => (s.DoorUserId == doorIdOrEmail || s.Email == doorIdOrEmail) && s.InboxIdentifier == inboxIdentifier).FirstOrDefaultAsync();
         }
 
         public async Task<ChatContactEntity> GetChatInboxContactAsync(string doorIdOrEmail)
         {
-            var entity = await dbConnection.Table<ChatContactEntity>().Where(s => s.DoorUserId == doorIdOrEmail || s.Email == doorIdOrEmail).FirstOrDefaultAsync();
-            return entity;
+            return await dbConnection.Table<ChatContactEntity>().Where(s => s.DoorUserId == doorIdOrEmail || s.Email == doorIdOrEmail).FirstOrDefaultAsync();
         }
 
         public async Task SaveChatConversationAsync(ChatConversationEntity conversation)
@@ -222,8 +219,7 @@ namespace CallaRen.Data
 
         public async Task<List<ChatConversationEntity>> GetChatConversationsAsync(string chatApiInboxIdentifier)
         {
-            var entities = await dbConnection.Table<ChatConversationEntity>().Where(v => v.InboxIdentifier == chatApiInboxIdentifier).ToListAsync();
-            return entities;
+            return await dbConnection.Table<ChatConversationEntity>().Where(v => v.InboxIdentifier == chatApiInboxIdentifier).ToListAsync();
         }
 
         /// <summary>
@@ -300,16 +296,14 @@ namespace CallaRen.Data
         }
         public async Task<ChatLocalMessage> GetChatMsgByIdAsync(int id)
         {
-            var Msg = await dbConnection.Table<ChatLocalMessage>().FirstOrDefaultAsync(s => s.Id == id);
-            return Msg;
+            return await dbConnection.Table<ChatLocalMessage>().FirstOrDefaultAsync(s => s.Id == id);
         }
 
         public async Task<List<ChatLocalMessage>> GetChatInboxMsgsAsync(string inboxIdentifier, int conversationId)
         {
             // Messages of that conversation, oldest first; a conversationId of 0 returns every
             // conversation in the inbox.
-            var entity = await dbConnection.Table<ChatLocalMessage>().OrderBy(v => v.CreatedAt).Where(v => v.InboxIdentifier == inboxIdentifier && (conversationId == 0 || v.ConversationId == conversationId)).ToListAsync();
-            return entity;
+            return await dbConnection.Table<ChatLocalMessage>().OrderBy(v => v.CreatedAt).Where(v => v.InboxIdentifier == inboxIdentifier && (conversationId == 0 || v.ConversationId == conversationId)).ToListAsync();
         }
 
         public async Task<int> ClearChatMsgsAsync()
@@ -372,13 +366,13 @@ namespace CallaRen.Data
         {
             try
             {
-                var Msg = await dbConnection.Table<CMSNewsEntity>().FirstOrDefaultAsync(s => s.NewsID == id);
-                if (Msg != null)
+                var news = await dbConnection.Table<CMSNewsEntity>().FirstOrDefaultAsync(s => s.NewsID == id);
+                if (news != null)
                 {
-                    if (Msg.isNew)
+                    if (news.isNew)
                     {
-                        Msg.isNew = false;
-                        await dbConnection.UpdateAsync(Msg);
+                        news.isNew = false;
+                        await dbConnection.UpdateAsync(news);
                     }
                 }
             }
@@ -446,8 +440,7 @@ namespace CallaRen.Data
 
         public async Task<ShopifyCustomerEntity> GetShopifyCustomerAsync(string email)
         {
-            var customer = await dbConnection.Table<ShopifyCustomerEntity>().FirstOrDefaultAsync(s => s.Email == email);
-            return customer;
+            return await dbConnection.Table<ShopifyCustomerEntity>().FirstOrDefaultAsync(s => s.Email == email);
         }
 
         //Devices
@@ -491,8 +484,7 @@ namespace CallaRen.Data
 
         public async Task<List<DeviceEntity>> GetUserDevices(string customerId)
         {
-            var entities = await dbConnection.Table<DeviceEntity>().Where(v => v.CustomerId == customerId).ToListAsync();
-            return entities;
+            return await dbConnection.Table<DeviceEntity>().Where(v => v.CustomerId == customerId).ToListAsync();
         }
 
         public async Task<int> ClearUserDevices(string customerId)

@@ -72,9 +72,9 @@ public class LocationHelper
             var response = await client.GetAsync(url);
             var responseBody = await response.Content.ReadAsStringAsync();
             var json = JsonDocument.Parse(responseBody);
-            Location.Citiy = json.RootElement.GetProperty("city").GetString();
+            Location.City = json.RootElement.GetProperty("city").GetString();
             Location.Country = json.RootElement.GetProperty("country_name").GetString();
-            Console.WriteLine("City: " + Location.Citiy);
+            Console.WriteLine("City: " + Location.City);
         }
         catch (Exception e)
         {

@@ -6,7 +6,7 @@ namespace CallaRen.Models
     public class LocationData
     {
         public string IPAddress { get; set; }
-        public string Citiy { get; set; }
+        public string City { get; set; }
         public string Country { get; set; }
     }
 }

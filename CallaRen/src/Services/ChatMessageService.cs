@@ -232,7 +232,7 @@ namespace CallaRen.Services
             // successful connect, because an early return happens while the state is Connected.
             cloudClient.ChatSocket.MessagesReceived += OnChatMsgReceived;
 
-            var isworking = await InBusinessHours();
+            await InBusinessHours();
             // This is fire-and-forget, so the connect result does not wait for the contact update
             // and does not reflect its outcome.
             SendUserInfo();
@@ -312,7 +312,7 @@ namespace CallaRen.Services
 
                 if (lastConv != null)
                 {
-                    var conversationEntities = await mStorage.Chat_Msg_GetAsync(ChatInboxIdentifier);
+                    var conversationEntities = await mStorage.Chat_Conversation_GetAsync(ChatInboxIdentifier);
                     ChatConversationEntity conversationEntity;
 
                     // Only the last stored row is compared with the newest server conversation. A
@@ -412,8 +412,7 @@ namespace CallaRen.Services
              // If the id does not parse, conversationId stays 0, and the local query then uses 0
              // in the same way the startup history check does.
              int.TryParse(ConversationId, out int conversationId);
-             var msgs = await mStorage.Chat_Msg_GetAsync(ChatInboxIdentifier, conversationId);
-            return msgs;
+            return await mStorage.Chat_Msg_GetAsync(ChatInboxIdentifier, conversationId);
         }
         public async Task RefreshMsgsAsync()
         {
@@ -454,8 +453,7 @@ namespace CallaRen.Services
             if (!await EnsureConversationAsync())
                 return null;
 
-            CloudResponse<ChatMessage> res = await cloudClient.Chat.SendChatMessagegAsync(ChatInboxIdentifier, ContactIdentifier, ConversationId, content);
-            return res;
+            return await cloudClient.Chat.SendChatMessagegAsync(ChatInboxIdentifier, ContactIdentifier, ConversationId, content);
         }
 
         public async Task<CloudResponse<ChatMessage>> SendChatAttachmentsAsync(Dictionary<string,string> pathAndNames, string content = "")
@@ -466,8 +464,7 @@ namespace CallaRen.Services
             if (!await EnsureConversationAsync())
                 return null;
 
-            CloudResponse<ChatMessage> res = await cloudClient.Chat.SendMessageWithAttachments(ChatInboxIdentifier, ContactIdentifier, ConversationId, pathAndNames, content);
-            return res;
+            return await cloudClient.Chat.SendMessageWithAttachments(ChatInboxIdentifier, ContactIdentifier, ConversationId, pathAndNames, content);
         }
         public async Task<CloudResponse<ChatMessage>> SendChatImageAsync(Dictionary<string, string> pathAndNames, string content = "")
         {
@@ -477,8 +474,7 @@ namespace CallaRen.Services
             if (!await EnsureConversationAsync())
                 return null;
 
-            CloudResponse<ChatMessage> res = await cloudClient.Chat.SendImageMessageAsync(ChatInboxIdentifier, ContactIdentifier, ConversationId, pathAndNames,content);
-            return res;
+            return await cloudClient.Chat.SendImageMessageAsync(ChatInboxIdentifier, ContactIdentifier, ConversationId, pathAndNames,content);
         }
         public async Task<CloudResponse<ChatMessage>> SendChatVideoAsync(Dictionary<string, string> pathAndNames, string content = "")
         {
@@ -488,15 +484,14 @@ namespace CallaRen.Services
             if (!await EnsureConversationAsync())
                 return null;
 
-            CloudResponse<ChatMessage> res = await cloudClient.Chat.SendVideoMessageAsync(ChatInboxIdentifier, ContactIdentifier, ConversationId, pathAndNames, content);
-            return res;
+            return await cloudClient.Chat.SendVideoMessageAsync(ChatInboxIdentifier, ContactIdentifier, ConversationId, pathAndNames, content);
         }
         private async Task<bool> ConnectChatService()
         {
             try
             {
-                var openreslut = await OpenConversationAsync();
-                if (!openreslut)
+                var opened = await OpenConversationAsync();
+                if (!opened)
                 {
                     return false;
                 }
@@ -526,8 +521,8 @@ namespace CallaRen.Services
             var msgEntity = Transport.MsgObjectToLocalData(msg);
             // A received object that does not map to a local message is dropped.
             if (msgEntity is null) return;
-            var reslut = await AddMessage(msgEntity);
-            if (reslut)
+            var isNew = await AddMessage(msgEntity);
+            if (isNew)
             {
                 // Subscribers are notified only for messages that were not already known, so
                 // echoes of messages already held do not raise duplicate notifications.
@@ -548,8 +543,7 @@ namespace CallaRen.Services
                 Content = text,
                 EchoId = "",
             };
-            CloudResponse<ChatMessage> res = await SendChatMsgAsync(content);
-            return res;
+            return await SendChatMsgAsync(content);
         }
         /// <summary>
         /// A message counts as new if it was added to the in-memory list or if storage reports a
@@ -630,17 +624,17 @@ namespace CallaRen.Services
 
         public static string ConvertTimestampToDateString(long timestamp)
         {
-            DateTime utcDateTime;
+            DateTime dateTime;
             DateTime localDateTime;
             // 将 Unix 时间戳转换为 DateTimeOffset
             var dateTimeOffset = DateTimeOffset.FromUnixTimeSeconds(timestamp);
             // 将 UTC 时间转换为本地时间
             dateTimeOffset = dateTimeOffset.ToLocalTime();
             // 获取 DateTime 对象
-            utcDateTime = dateTimeOffset.DateTime;
+            dateTime = dateTimeOffset.DateTime;
             // 获取本地时区的时区信息
             var localTimeZone = TimeZoneInfo.Local;
-            localDateTime = TimeZoneInfo.ConvertTime(utcDateTime, localTimeZone);
+            localDateTime = TimeZoneInfo.ConvertTime(dateTime, localTimeZone);
             if (localDateTime.Date == DateTime.Today)
             {
                 // Today's messages show only the time. Messages from this year show month, day and
@@ -667,7 +661,7 @@ namespace CallaRen.Services
                     if (item.isNew)
                     {
                         item.isNew = false;
-                        await mStorage.Chat_Msg_SetMsgAsync(item.Id);
+                        await mStorage.Chat_Msg_SetReadAsync(item.Id);
                     }
                 }
                 HasNews = false;
@@ -695,12 +689,12 @@ namespace CallaRen.Services
                 {
                     if (info.SerialObj.WorkingHoursEnabled == true)
                     {
-                        string Timezone = info.SerialObj.Timezone;
-                        var TimezoneInfo = await GetTimezoneInfo(Timezone);
+                        string timezone = info.SerialObj.Timezone;
+                        var offset = await GetTimezoneOffset(timezone);
                         var hourlist = info.SerialObj.WorkingHours;
                         if (hourlist != null)
                         {
-                            return IsInWorkingHours(hourlist, TimezoneInfo);
+                            return IsInWorkingHours(hourlist, offset);
                         }
                     }
                 }
@@ -713,7 +707,7 @@ namespace CallaRen.Services
             // inbox is treated as open.
             return true;
         }
-        private async Task<float> GetTimezoneInfo(string timezone)
+        private async Task<float> GetTimezoneOffset(string timezone)
         {
             try
             {
@@ -726,14 +720,14 @@ namespace CallaRen.Services
 
                 }
 
-                float TimezoneInfo = new();
+                float offset = new();
                 // An unknown timezone name gives 0.
                 if (timezoneList.Timezones.ContainsKey(timezone))
                 {
 
-                    TimezoneInfo = timezoneList.Timezones[timezone];
+                    offset = timezoneList.Timezones[timezone];
                 }
-                return TimezoneInfo;
+                return offset;
             }
             catch (Exception e)
             {
@@ -761,13 +755,13 @@ namespace CallaRen.Services
             // The current time is shifted by the inbox timezone's offset in hours, so the
             // working-hours table is read against the inbox's clock. For example, at +8, 20:00 UTC
             // counts as 04:00 on the next day.
-            var localTime = DateTime.Now.ToUniversalTime();
-            var now = localTime.AddHours(offset);
+            var utcNow = DateTime.Now.ToUniversalTime();
+            var now = utcNow.AddHours(offset);
             // DayOfWeek runs from 0 for Sunday to 6 for Saturday and indexes hourlist directly.
             // The list must therefore hold seven entries in Sunday-first order, or the lookup
             // throws.
-            int tiemMap = (int)now.DayOfWeek;
-            var CurrentDay = hourlist[tiemMap];
+            int dayIndex = (int)now.DayOfWeek;
+            var CurrentDay = hourlist[dayIndex];
             if (CurrentDay.ClosedAllDay)
             {
                 return false;
@@ -800,7 +794,7 @@ namespace CallaRen.Services
         }
         private object GetUserCustomAttribute()
         {
-            var customAttributes = new
+            return new
             {
                 version_string = Microsoft.Maui.Devices.DeviceInfo.VersionString,
                 model_string = Microsoft.Maui.Devices.DeviceInfo.Model,
@@ -831,8 +825,6 @@ namespace CallaRen.Services
                 ping_server = cloudConnectionService.PrinterInfo.ping_server,
                 App_Version = Microsoft.Maui.ApplicationModel.AppInfo.VersionString,
             };
-
-            return customAttributes;
         }
         private async void SendUserInfo()
         {
@@ -859,7 +851,7 @@ namespace CallaRen.Services
                 
                 // The contact is updated with fresh device and printer details from GetPrintInfo,
                 // because creation only sent the values known at that time.
-                var res = await cloudClient.Chat.UpdateContactAsync(ChatInboxIdentifier, currentContact.SourceId, reqContact);
+                await cloudClient.Chat.UpdateContactAsync(ChatInboxIdentifier, currentContact.SourceId, reqContact);
             }
             catch (Exception ex)
             {

@@ -28,7 +28,7 @@ namespace CallaRen.Services
         public event OnLogErrorDataAction EventWOSLogErrorReceived;
 
         // 获得服务器版本信息
-        public Task GetVesrion(CancellationToken cancelToken);
+        public Task GetVersion(CancellationToken cancelToken);
         // 兼容HTTP的旧设备
         public Task<string> Get(string location, CancellationToken cancelToken);
 

@@ -156,7 +156,7 @@ namespace CallaRen.Services
             EventWOSStateChanged?.Invoke(state);
         }
 
-        public async Task GetVesrion(CancellationToken cancelToken)
+        public async Task GetVersion(CancellationToken cancelToken)
         {
             Version = await versionTracker.GetVersion(cancelToken);
         }
@@ -166,8 +166,8 @@ namespace CallaRen.Services
         /// </summary>
         public void UpdateBrandInfo()
         {
-            if (!string.IsNullOrEmpty(profileTracker.ActivateProfile?.Name))
-                MachineName = profileTracker.ActivateProfile.Name;
+            if (!string.IsNullOrEmpty(profileTracker.ActiveProfile?.Name))
+                MachineName = profileTracker.ActiveProfile.Name;
         }
 
         /// <summary>

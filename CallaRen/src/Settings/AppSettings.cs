@@ -25,7 +25,7 @@ namespace CallaRen.Settings
         public const string ModelingBaseUrl = "https://modelhub.example/modeling";
         public const string ModelingBaseUrlV1 = "https://modelhub.example/modeling-service";
         public const string DoorBaseUrl = "https://auth.printcloud.example";
-        public const string SlcingBaseUrl = "https://modelhub.example/slicing-service";
+        public const string SlicingBaseUrl = "https://modelhub.example/slicing-service";
         public const string AIBaseUrl = "https://aigc.printcloud.example";
         public const string ChatBaseUrl = "https://msg.printcloud.example";
         public const string ChatWsBaseUrl = "wss://msg.printcloud.example";

@@ -28,9 +28,7 @@ public class WOSMirrorTracker(RestService con) : WOSTrackerBase(con)
         {
             try
             {
-                var data = JsonConvert.DeserializeObject<WOSMirrorBaseData>(screenInfo);
-
-                return data;
+                return JsonConvert.DeserializeObject<WOSMirrorBaseData>(screenInfo);
             }
             catch (Exception)
             {
@@ -48,9 +46,7 @@ public class WOSMirrorTracker(RestService con) : WOSTrackerBase(con)
     /// </summary>
     public async Task<System.IO.Stream> GetModelImage(CancellationToken cancelToken)
     {
-        var stream = await Connection.GetStream("mirror/image", cancelToken);
-
-        return stream;
+        return await Connection.GetStream("mirror/image", cancelToken);
     }
     
     /// <summary>

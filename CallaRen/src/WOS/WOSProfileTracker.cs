@@ -18,7 +18,7 @@ namespace CallaRen.WOS
         public Dictionary<string, WOSProfileData> Profiles { get; set; }
         public bool Hasprofiles { get; set; }
 
-        public WOSProfileData ActivateProfile { get; set; }
+        public WOSProfileData ActiveProfile { get; set; }
 
         public WOSProfileTracker(RestService con) : base(con)
         {
@@ -68,7 +68,7 @@ namespace CallaRen.WOS
 
                                     // Every named profile overwrites these, so the last one in the
                                     // response wins.
-                                    ActivateProfile = profileData;
+                                    ActiveProfile = profileData;
                                     this.Connection.MachineName = jval.Name;
                                 }
                             }

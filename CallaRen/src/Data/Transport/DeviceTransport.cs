@@ -15,7 +15,7 @@ namespace CallaRen.Data.Transport
 
             // The record's Name stays unset, because the device name goes into SerialNumber and
             // the label into CustomName.
-            DeviceEntity entity = new DeviceEntity()
+            return new DeviceEntity()
             {
                 Id = device.Id?.Id,
                 CustomerId = device.CustomerId?.Id,
@@ -27,8 +27,6 @@ namespace CallaRen.Data.Transport
                 Active = device.Active.GetValueOrDefault(),
                 CreatedTime = time
             };
-
-            return entity;
         }
     }
 }

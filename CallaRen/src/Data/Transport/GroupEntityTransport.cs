@@ -9,7 +9,7 @@ namespace CallaRen.Data.Transport
         {
             // Author is dereferenced without a check, so a group with no author throws here. A
             // non-null entity is always returned.
-            GroupEntity entity = new GroupEntity()
+            return new GroupEntity()
             {
                 Id = group.Id,
                 Name = group.Name,
@@ -17,7 +17,6 @@ namespace CallaRen.Data.Transport
                 AuthorAvata = group.Author.Avatar,
                 FirstImageUrl = group.FirstImageUrl
             };
-            return entity;
         }
     }
 }

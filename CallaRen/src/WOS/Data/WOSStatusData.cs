@@ -14,8 +14,7 @@ namespace CallaRen.WOS.Data
         /// </summary>
         public override string ToString()
         {
-            string returnstr = "Length: " + Lenght.ToString() + "\nVolume: " + Volume.ToString();
-            return returnstr;
+            return "Length: " + Lenght.ToString() + "\nVolume: " + Volume.ToString();
         }
 
     }
@@ -335,7 +334,7 @@ namespace CallaRen.WOS.Data
         /// </summary>
         public static string SecondToHour(int timecount)
         {
-            int reday = 0;
+            int days = 0;
             int hour = 0;
             int minute = 0;
             int sec = timecount;
@@ -351,11 +350,11 @@ namespace CallaRen.WOS.Data
             }
             if (hour >= 24)
             {
-                reday = hour / 24;
+                days = hour / 24;
                 hour = hour % 24;
             }
 
-            if (reday > 0) return reday.ToString() + "d" + hour.ToString() + "h" + minute.ToString() + "m" + sec.ToString() + "s";
+            if (days > 0) return days.ToString() + "d" + hour.ToString() + "h" + minute.ToString() + "m" + sec.ToString() + "s";
             else if (hour > 0) return hour.ToString() + "h" + minute.ToString() + "m" + sec.ToString() + "s";
             else if (minute > 0) return minute.ToString() + "m" + sec.ToString() + "s";
             else return sec.ToString() + "s";
@@ -416,7 +415,7 @@ namespace CallaRen.WOS.Data
         /// </summary>
         public static string SecondToHour(int timecount)
         {
-            int reday = 0;
+            int days = 0;
             int hour = 0;
             int minute = 0;
             int sec = timecount;
@@ -432,11 +431,11 @@ namespace CallaRen.WOS.Data
             }
             if (hour >= 24)
             {
-                reday = hour / 24;
+                days = hour / 24;
                 hour = hour % 24;
             }
 
-            if (reday > 0) return reday.ToString() + "d" + hour.ToString() + "h" + minute.ToString() + "m" + sec.ToString() + "s";
+            if (days > 0) return days.ToString() + "d" + hour.ToString() + "h" + minute.ToString() + "m" + sec.ToString() + "s";
             else if (hour > 0) return hour.ToString() + "h" + minute.ToString() + "m" + sec.ToString() + "s";
             else if (minute > 0) return minute.ToString() + "m" + sec.ToString() + "s";
             else return sec.ToString() + "s";
