@@ -13,31 +13,31 @@ public class LocalizationResourceManager : INotifyPropertyChanged
 
     private LocalizationResourceManager()
     {
-        string brief = System.Globalization.CultureInfo.CurrentCulture.Name;
+        string cultureName = System.Globalization.CultureInfo.CurrentCulture.Name;
         // Only the language prefix is checked, so each language maps to one fixed regional
         // culture. For example, "fr-CA" becomes "fr-FR", while "pt-BR", or a name without a hyphen
         // such as "en", becomes "en-US".
-        if (brief.StartsWith("zh-"))
-            brief = "zh-CN";
-        else if(brief.StartsWith("ja-"))
-            brief = "ja-JP";
-        else if (brief.StartsWith("fr-"))
-            brief = "fr-FR";
-        else if (brief.StartsWith("it-"))
-            brief = "it-IT";
-        else if(brief.StartsWith("de-"))
-            brief = "de-DE";
-        else if(brief.StartsWith("es-"))
-            brief = "es-ES";
-        else if(brief.StartsWith("ru-"))
-            brief = "ru-RU";
-        else if(brief.StartsWith("ko-"))
-            brief = "ko-KR";
+        if (cultureName.StartsWith("zh-"))
+            cultureName = "zh-CN";
+        else if(cultureName.StartsWith("ja-"))
+            cultureName = "ja-JP";
+        else if (cultureName.StartsWith("fr-"))
+            cultureName = "fr-FR";
+        else if (cultureName.StartsWith("it-"))
+            cultureName = "it-IT";
+        else if(cultureName.StartsWith("de-"))
+            cultureName = "de-DE";
+        else if(cultureName.StartsWith("es-"))
+            cultureName = "es-ES";
+        else if(cultureName.StartsWith("ru-"))
+            cultureName = "ru-RU";
+        else if(cultureName.StartsWith("ko-"))
+            cultureName = "ko-KR";
         else
-            brief = "en-US";   //默认冻结到英语
+            cultureName = "en-US";   //默认冻结到英语
         // This goes through SetCulture so that AppResources.Culture is set before any lookup. No
         // listener can have subscribed yet, so the change event reaches no one here.
-        this.SetCulture(new System.Globalization.CultureInfo(brief));
+        this.SetCulture(new System.Globalization.CultureInfo(cultureName));
         LanguageName = AppResources.Culture.Name;
     }
 
@@ -336,24 +336,24 @@ public class LocalizationResourceManager : INotifyPropertyChanged
     /// </summary>
     public string SlicingStatusString(string status)
     {
-        string s_status = status.ToLower();
-        if (s_status.Equals("error"))
+        string lowerStatus = status.ToLower();
+        if (lowerStatus.Equals("error"))
             return "Error";
-        else if (s_status.Equals("computingrequest"))
+        else if (lowerStatus.Equals("computingrequest"))
             return "Computing Request";
-        else if (s_status.Equals("taskcreated"))
+        else if (lowerStatus.Equals("taskcreated"))
             return "Task Created";
-        else if (s_status.Equals("queuing"))
+        else if (lowerStatus.Equals("queuing"))
             return "Queuing";
-        else if (s_status.Equals("slicing"))
+        else if (lowerStatus.Equals("slicing"))
             return "Slicing";
-        else if(s_status.Equals("slicingfinished"))
+        else if(lowerStatus.Equals("slicingfinished"))
             return "Slicing Finished";
-        else if (s_status.Equals("gcodeuploading"))
+        else if (lowerStatus.Equals("gcodeuploading"))
             return "Gcode Uploading";
-        else if (s_status.Equals("gcodeuploaded"))
+        else if (lowerStatus.Equals("gcodeuploaded"))
             return "Gcode Uploaded";
-        else if (s_status.Equals("printcmdsent"))
+        else if (lowerStatus.Equals("printcmdsent"))
             return "Data has been sent to the printer.";
         else
             return "Unknown status";

@@ -19,15 +19,13 @@ namespace PriraFen.Resources.Localization
         public BindingBase ProvideValue(IServiceProvider serviceProvider)
         {
             // Devuelve un Binding OneWay que hace path "[Key]" sobre el gestor de recursos
-            var binding = new Binding
+            return new Binding
             {
                 Mode = BindingMode.OneWay,
                 Path = "[" + Name + "]",
                 Source = LocalizationResourceManager.Instance,
                 Converter = Converter
             };
-
-            return binding;
         }
 
         /// <summary>
