@@ -220,7 +220,7 @@ namespace PriraFen.Services
 
         public ObservableCMSNewsV2 GetObservableCMSNews(CMSNewV2 news)
         {
-            var item = new ObservableCMSNewsV2()
+            return new ObservableCMSNewsV2()
             {
                 NewsID = news.NewsID,
                 NewsType = news.NewsType,
@@ -232,8 +232,6 @@ namespace PriraFen.Services
                 DType = news.Device,
                 MiniVersion = news.MiniVersion,
             };
-
-            return item;
         }
 
         void SetNotificationChanged()
