@@ -418,7 +418,6 @@ public class CookieCanvasView : SKCanvasView
                 // 对于自由绘制，绘制整体包围盒
                 if (shape.Points.Count > 0)
                 {
-                    using var path = new SKPath();
                     var bounds = GetShapeBounds(shape);
                     bounds.Inflate(outlineMargin, outlineMargin); // 增加外边距
                     canvas.DrawRect(bounds, paint);
@@ -1019,19 +1018,19 @@ public class CookieCanvasView : SKCanvasView
     /// Writes the SVG via the exporter; if the result is over 200 KB and NeedSvgPostProcess is set,
     /// runs the second exporter on it and returns that result.
     /// </summary>
-    public bool SaveSvg(Stream _stream,string filePath,string tmpPath, SKColor fillColor)
+    public bool SaveSvg(Stream stream,string filePath,string tmpPath, SKColor fillColor)
     {
         // The exporter is made once with the size at first save and kept, so later resizes do not
         // change its size.
         if (svgExporter == null)
             svgExporter = new SVGExporter((int)canvasWidth, (int)canvasHeight);
-        var bres = svgExporter.SaveSvg(_stream, filePath, fillColor);
+        var bres = svgExporter.SaveSvg(stream, filePath, fillColor);
         if (bres)
         {
             var fileInfo = new FileInfo(filePath);
             // 判断文件大小是否大于200KB（200 * 1024字节）
-            bool isOverOneMB = fileInfo.Length > 200 * 1024;
-            if (NeedSvgPostProcess &&  isOverOneMB)
+            bool larger = fileInfo.Length > 200 * 1024;
+            if (NeedSvgPostProcess &&  larger)
             {
                 SVGExporter2 exp = new SVGExporter2();
                 bres = exp.Start(filePath, tmpPath,true);

@@ -81,7 +81,7 @@ namespace PelteLix
                     paint.Color = SKColors.Black;
                     // StartPoint is the centre and the drag distance is the radius, e.g. (0,0) to
                     // (3,4) gives 5.
-                    float radius = (float)Distance(StartPoint, EndPoint);
+                    float radius = Distance(StartPoint, EndPoint);
                     canvas.DrawCircle(StartPoint, radius, paint);
                     break;
                 case ShapeType.Rectangle:

@@ -74,7 +74,7 @@ namespace PelteLix
                     paint.Style = SKPaintStyle.Stroke;
                     paint.Color = SKColors.Black;
                     // Radius is the distance from StartPoint to EndPoint: (1,1) to (4,5) gives 5.
-                    float radius = (float)Distance(StartPoint, EndPoint);
+                    float radius = Distance(StartPoint, EndPoint);
                     canvas.DrawCircle(StartPoint, radius, paint);
                     break;
                 case ShapeType.Rectangle:

@@ -165,7 +165,7 @@ public class SVGCanvasView : SKCanvasView
         // Sizes follow the canvas height. For example, a height of 600 px gives a standard font
         // size of 60 and a standard line width of 20. With the default scales of 5 and 2, that
         // becomes FontSize 300 and LineWidth 40.
-        standardFontSize = (float)((double)canvasHeight / 10.0);
+        standardFontSize = (float)(canvasHeight / 10.0);
         standardLineWidth = (float)(canvasHeight / 30.0);
         FontSize = (float)(standardFontSize * fontsizeScale);
 
@@ -354,7 +354,6 @@ public class SVGCanvasView : SKCanvasView
                 // 手書きの場合、外接矩形を計算
                 if (shape.Points.Count > 0)
                 {
-                    using var path = new SKPath();
                     var bounds = GetShapeBounds(shape);
                     bounds.Inflate(totalOffset, totalOffset);
                     canvas.DrawRect(bounds, paint);
@@ -519,14 +518,14 @@ public class SVGCanvasView : SKCanvasView
     }
 
     SVGExporter svgExporter = null;
-    public bool SaveSvg(Stream _stream, string filePath, string tmpPath)
+    public bool SaveSvg(Stream stream, string filePath, string tmpPath)
     {
         if (svgExporter == null)
         {
             // The exporter is created once and keeps the canvas size from the first call.
             svgExporter = new SVGExporter((int)canvasWidth, (int)canvasHeight);
         }
-        bool res = svgExporter.SaveSvg(_stream, filePath, SKColors.DarkRed);
+        bool res = svgExporter.SaveSvg(stream, filePath, SKColors.DarkRed);
         if (res)
         {
             FileInfo info = new FileInfo(filePath);
@@ -559,8 +558,8 @@ public class SVGCanvasView : SKCanvasView
         {
             // The scale factors are the new size over the old size. For example, a width change
             // from 400 to 800 gives scaleX 2, and every point's X doubles.
-            double scaleX = (double)canvasWidth / lastWidth;
-            double scaleY = (double)canvasHeight / lastHeight;
+            double scaleX = canvasWidth / lastWidth;
+            double scaleY = canvasHeight / lastHeight;
 
             foreach (var shape in Shapes)
             {

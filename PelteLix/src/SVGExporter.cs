@@ -1,7 +1,6 @@
 using BitmapToVector;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using BitmapToVector.SkiaSharp;
@@ -57,8 +56,6 @@ namespace PelteLix
                     // depend on it.
                     this.CanvasWidthPixels = value.Width;
                     this.CanvasHeightPixels = value.Height;
-                    Stopwatch sw = new Stopwatch();
-                    sw.Start();
                     // Tracing runs on every assignment, so setting Bitmap again replaces all
                     // paths.
                     this.Paths = PotraceSkiaSharp.Trace(new PotraceParam(), Bitmap).ToList();
@@ -70,11 +67,11 @@ namespace PelteLix
         /// Returns false on any failure, including an undecodable stream or an unwritable file;
         /// nothing is rethrown.
         /// </summary>
-        public bool SaveSvg(Stream _stream, string filePath, SKColor fillColor)
+        public bool SaveSvg(Stream stream, string filePath, SKColor fillColor)
         {
             try
             {
-                Bitmap = SKBitmap.Decode(_stream);
+                Bitmap = SKBitmap.Decode(stream);
                 if (Bitmap == null)
                     return false;
                 // Define SVG output dimensions

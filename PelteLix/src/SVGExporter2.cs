@@ -550,11 +550,10 @@ namespace PelteLix
                         {
                             long x = path[i].X;
                             long y = path[i].Y;
-                            long coordOut = x;
                             if (i == 0)
-                                writer.Write($"M {coordOut} {y} ");
+                                writer.Write($"M {x} {y} ");
                             else
-                                writer.Write($"L {coordOut} {y} ");
+                                writer.Write($"L {x} {y} ");
                         }
 
                         writer.Write("Z"); // Замикаємо шлях
@@ -568,8 +567,7 @@ namespace PelteLix
                         int radius = Math.Min(width, height) / 4;
                         int x = width / 2;
                         int y = height / 2;
-                        int coordOut = x;
-                        writer.WriteLine($"<circle cx=\"{y}\" cy=\"{coordOut}\" r=\"{radius}\" fill=\"darkred\"/>");
+                        writer.WriteLine($"<circle cx=\"{y}\" cy=\"{x}\" r=\"{radius}\" fill=\"darkred\"/>");
                     }
 
                     writer.WriteLine("</svg>");
@@ -726,9 +724,9 @@ namespace PelteLix
                     double mt = 1.0 - t;
                     // Rational quadratic: the weight scales the control point, and with weight 1
                     // this reduces to an ordinary quadratic curve.
-                    double denon = Math.Pow(mt, 2) + 2 * t * mt * weight + Math.Pow(t, 2);
-                    double x = (Math.Pow(mt, 2) * start.X + 2 * t * mt * control.X * weight + Math.Pow(t, 2) * end.X) / denon;
-                    double y = (Math.Pow(mt, 2) * start.Y + 2 * t * mt * control.Y * weight + Math.Pow(t, 2) * end.Y) / denon;
+                    double denominator = Math.Pow(mt, 2) + 2 * t * mt * weight + Math.Pow(t, 2);
+                    double x = (Math.Pow(mt, 2) * start.X + 2 * t * mt * control.X * weight + Math.Pow(t, 2) * end.X) / denominator;
+                    double y = (Math.Pow(mt, 2) * start.Y + 2 * t * mt * control.Y * weight + Math.Pow(t, 2) * end.Y) / denominator;
                     path.Add(new Point64((long)x, (long)y));
                 }
             }
