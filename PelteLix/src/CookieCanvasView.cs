@@ -1024,8 +1024,8 @@ public class CookieCanvasView : SKCanvasView
         // change its size.
         if (svgExporter == null)
             svgExporter = new SVGExporter((int)canvasWidth, (int)canvasHeight);
-        var bres = svgExporter.SaveSvg(stream, filePath, fillColor);
-        if (bres)
+        var res = svgExporter.SaveSvg(stream, filePath, fillColor);
+        if (res)
         {
             var fileInfo = new FileInfo(filePath);
             // 判断文件大小是否大于200KB（200 * 1024字节）
@@ -1033,9 +1033,9 @@ public class CookieCanvasView : SKCanvasView
             if (NeedSvgPostProcess &&  larger)
             {
                 SVGExporter2 exp = new SVGExporter2();
-                bres = exp.Start(filePath, tmpPath,true);
+                res = exp.Start(filePath, tmpPath,true);
             }
-            return bres;
+            return res;
         }
         else
         {
